@@ -1,0 +1,7 @@
+namespace ZalraRia.Threshold.Integration;
+
+public enum HookKind
+{
+    Method = 0,
+    Field = 1,
+}

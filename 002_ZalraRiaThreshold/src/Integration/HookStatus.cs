@@ -1,0 +1,7 @@
+namespace ZalraRia.Threshold.Integration;
+
+public enum HookStatus
+{
+    Wired = 0,
+    Pending = 1,
+}
