@@ -13,20 +13,20 @@ namespace ZalraRia.Threshold.Map
     public enum MapPinKind
     {
         /// <summary>A free portal, the plain dot a normal list reads.</summary>
-        Portal,
+        Portal = 0,
 
         /// <summary>A hub portal.</summary>
-        Hub,
+        Hub = 1,
 
         /// <summary>
         /// Where the player is standing, on the portal itself rather than beside it.
         /// </summary>
-        Here,
+        Here = 2,
 
         /// <summary>
         /// The player's own marker, always the last pin of a plan.
         /// </summary>
-        Player,
+        Player = 3,
     }
 
     /// <summary>

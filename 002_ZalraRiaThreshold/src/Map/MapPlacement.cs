@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZalraRia.Threshold.Picker;
 
 namespace ZalraRia.Threshold.Map
 {

@@ -7,16 +7,6 @@ using ZalraRia.Threshold.Access;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Portals;
 
-/// <summary>The heading a portal is listed under.</summary>
-public enum PickerCategory
-{
-    Hubs,
-    Stone,
-    Admin,
-    Public,
-    Private
-}
-
 /// <summary>What is shown of one portal.</summary>
 public sealed class PickerRow
 {
@@ -181,9 +171,9 @@ public static class PickerList
         // headings.
         foreach (PickerCategory category in Enum.GetValues(typeof(PickerCategory)))
         {
-            // Favourites are all drawn under Hubs and left out of their own heading, so each row
+            // Favourites are all drawn under Favorites and left out of their own heading, so each row
             // appears once.
-            var members = rows.Where(r => category == PickerCategory.Hubs ? r.IsFavourite : !r.IsFavourite && r.Category == category).ToList();
+            var members = rows.Where(r => category == PickerCategory.Favorites ? r.IsFavourite : !r.IsFavourite && r.Category == category).ToList();
             // Empty headings are left out of the result.
             if (Order(members, query.Sort).Any())
             {
