@@ -173,7 +173,7 @@ public sealed class Plugin : BaseUnityPlugin
         conversion?.Dispose();
         conversion = null;
         // Patches are removed before the static modules they call into are reset.
-        harmony?.UnpatchSelf();
+        harmony?.UnpatchAll(harmony.Id);
         harmony = null;
 
         // Each step is isolated so one failure does not stop the rest.

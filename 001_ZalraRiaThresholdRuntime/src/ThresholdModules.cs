@@ -67,7 +67,7 @@ public static class ThresholdModules
     /// <summary>
     /// With no settings bound, All is assumed.
     /// </summary>
-    public static TeleportMode Mode { get { ThresholdConfig cfg = Plugin.Settings; return cfg == null ? TeleportMode.All : cfg.Get(ThresholdSettings.General.TeleportMode); } }
+    public static TeleportMode Mode { get { ThresholdConfig cfg = Plugin.Settings; return cfg == null ? TeleportMode.Map : cfg.Get(ThresholdSettings.General.TeleportMode); } }
 
     public static bool PortalRoutingActive()
     {

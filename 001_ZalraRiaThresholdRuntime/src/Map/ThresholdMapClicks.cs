@@ -27,7 +27,7 @@ namespace ZalraRia.Threshold.Runtime.Map
 
     public static class ThresholdMapClicks
     {
-        private static readonly Threshold.Map.HeldClick<PortalEntry> held = new Threshold.Map.HeldClick<PortalEntry>();
+        private static readonly Threshold.Picker.HeldClick<PortalEntry> held = new Threshold.Picker.HeldClick<PortalEntry>();
 
         public static void OnIcon(PortalEntry target, bool rightButton)
         {
@@ -36,21 +36,21 @@ namespace ZalraRia.Threshold.Runtime.Map
             // Checked before the action is chosen; a second click counts only on the same portal
             // id.
             var secondClick = held.IsSecondClick(target, now, Same);
-            switch (Threshold.Map.PickerMapClicks.OnIcon(
+            switch (Threshold.Picker.PickerMapClicks.OnIcon(
                 ThresholdPickerWindow.IsOpen, rightButton, secondClick,
                 minimap != null && PinUnderPointer(minimap)))
             {
-                case Threshold.Map.IconClickAction.Nothing:
+                case Threshold.Picker.IconClickAction.None:
                     break;
-                case Threshold.Map.IconClickAction.Arm:
+                case Threshold.Picker.IconClickAction.HoldTravel:
                     held.Hold(target, now);
                     break;
                 // Hands the click to the game's own map double-click handling.
-                case Threshold.Map.IconClickAction.EngineAction:
+                case Threshold.Picker.IconClickAction.PlacePin:
                     held.Drop();
                     minimap.OnMapDblClick();
                     break;
-                case Threshold.Map.IconClickAction.Remove:
+                case Threshold.Picker.IconClickAction.RemovePin:
                     held.Drop();
                     minimap.RemovePinUnderPointer();
                     break;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ZalraRia.Meadworks.Crucible;
-using ZalraRia.Meadworks.Crucible.UI;
+using ZalraRia.Cyribex.Crucible;
+using ZalraRia.Cyribex.Crucible.UI;
 using ZalraRia.Threshold.Access;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Map;
@@ -372,7 +372,7 @@ namespace ZalraRia.Threshold.Runtime.Map
 
             // The picker's own pin colour, so the map and the list agree on which destination
             // this is.
-            PinColour tint = MapPinColours.ForPin(ThresholdPickerWindow.HerePin, hover: false);
+            PinColour tint = MapPinColours.ForPin(ThresholdPickerWindow.HerePin, returnHub: false);
             hereImage.color = new Color(tint.R, tint.G, tint.B, tint.A);
          }
 
@@ -591,7 +591,7 @@ namespace ZalraRia.Threshold.Runtime.Map
          TextAlignmentOptions alignment;
          switch (side)
          {
-            case LabelSide.Top:
+            case LabelSide.Above:
                anchor = new Vector2(0.5f, 1f);
                pivot = new Vector2(0.5f, 0f);
                offset = new Vector2(0f, 2f);

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using ZalraRia.Meadworks.Crucible;
-using ZalraRia.Meadworks.Crucible.UI;
-using ZalraRia.Meadworks.Crucible.UI.WindowInput;
+using ZalraRia.Cyribex.Crucible;
+using ZalraRia.Cyribex.Crucible.UI;
 using ZalraRia.Threshold.Access;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Localization;
@@ -148,7 +147,7 @@ public static class ThresholdPickerWindow
         ThresholdMapClicks.Tick();
         if (window == null || !window.IsOpen) return;
         if (!ThresholdTravel.InSession || Player.m_localPlayer == null ||
-            !ThresholdModules.PortalRoutingActive() || ThresholdModules.Mode != TeleportMode.InPortal)
+            !ThresholdModules.PortalRoutingActive() || ThresholdModules.Mode != TeleportMode.Map)
         { window.Close(); return; }
         // The session closes once the player walks out of the trigger the panel was opened in. The
         // gap at open time is the baseline, and NaN or infinity from TriggerGap carries the
@@ -292,17 +291,17 @@ public static class ThresholdPickerWindow
 
     // Held mode asks the full picker; anchored mode keeps the crystal-colour list.
     private static bool OpenMode(TeleportWorld source)
-        => ThresholdModules.Mode == TeleportMode.InAnchoredPortal
+        => ThresholdModules.Mode == TeleportMode.TargetTeleport
             ? ThresholdTargetPicker.Open(source) : Open(source);
 
     private static bool CanOpenMode()
-        => ThresholdModules.Mode == TeleportMode.InAnchoredPortal
+        => ThresholdModules.Mode == TeleportMode.TargetTeleport
             ? ThresholdTargetPicker.CanOpen() : CanOpen();
 
     /// <summary>Whether this panel can take the map for the portal being used.</summary>
     private static bool CanOpen()
     {
-        long session = ZalraRia.Meadworks.Crucible.Plugin.Session.Generation;
+        long session = ZalraRia.Cyribex.Crucible.Plugin.Session.Generation;
         // Failure counts are per session generation; a new generation resets them so one session's
         // errors never disable the panel in the next.
         if (session != failureSession) { failureSession = session; failures.Reset(); }
@@ -312,7 +311,7 @@ public static class ThresholdPickerWindow
 
     private static bool Open(TeleportWorld source)
     {
-        long session = ZalraRia.Meadworks.Crucible.Plugin.Session.Generation;
+        long session = ZalraRia.Cyribex.Crucible.Plugin.Session.Generation;
         if (session != failureSession) { failureSession = session; failures.Reset(); }
         if (!Plugin.AllowsUi || !CrucibleUiPlugin.Active || failures.Disabled) return false;
         try
@@ -576,9 +575,9 @@ public static class ThresholdPickerWindow
         var source = ThresholdTravel.Source;
         var here = ThresholdTravel.SourceEntry;
         if (view == null || source == null || here == null) return;
-        if (view.SourceHub == SourceHubAction.Name)
+        if (view.SourceHub == SourceHubAction.SetHub)
             ThresholdPortalEdits.AskHubName(source);
-        else if (view.SourceHub == SourceHubAction.Untag)
+        else if (view.SourceHub == SourceHubAction.ClearHub)
             ThresholdPortalEdits.Request(PortalEdit.ClearHub(here.Id));
     }
 

@@ -62,7 +62,7 @@ public static class ThresholdTargetPicker {
     /// source is tagged. A failed Build also leaves the window unopened.
     /// </summary>
     public static bool Open(TeleportWorld source) {
-        if (!CanOpen() || ThresholdModules.Mode != TeleportMode.Portals ||
+        if (!CanOpen() || ThresholdModules.Mode != TeleportMode.TargetTeleport ||
             ThresholdTravel.SourceEntry?.IsTagged != true) return false;
         if (window is null) Build();
         if (window is null) return false;
@@ -109,7 +109,7 @@ public static class ThresholdTargetPicker {
         if (!IsOpen) return;
         Player player = Player.m_localPlayer;
         if (!ThresholdTravel.InSession || player == null || player.IsDead() || player.IsTeleporting() ||
-            !ThresholdModules.PortalRoutingActive() || ThresholdModules.Mode != TeleportMode.Portals ||
+            !ThresholdModules.PortalRoutingActive() || ThresholdModules.Mode != TeleportMode.TargetTeleport ||
             ThresholdTravel.SourceEntry?.IsTagged != true ||
             PortalTriggerRules.Left(openGap, Gap(ThresholdTravel.Source))) {
             Close();
@@ -305,7 +305,7 @@ public static class ThresholdTargetPicker {
     /// lost its tag since the refill is skipped.
     /// </summary>
     public static void Go() {
-        if (!IsOpen || !chosen.HasValue || ThresholdModules.Mode != TeleportMode.Portals) return;
+        if (!IsOpen || !chosen.HasValue || ThresholdModules.Mode != TeleportMode.TargetTeleport) return;
         PickerRow row = choices.FirstOrDefault(value => value.Portal.Id.Equals(chosen.Value));
         if (row is null) return;
         PortalEntry target = ThresholdPortals.Current.FirstOrDefault(portal => portal.Id.Equals(row.Portal.Id));

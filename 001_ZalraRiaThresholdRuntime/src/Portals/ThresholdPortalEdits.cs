@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using ZalraRia.Meadworks.Crucible;
-using ZalraRia.Meadworks.Crucible.UI;
+using ZalraRia.Cyribex.Crucible;
+using ZalraRia.Cyribex.Crucible.UI;
 using ZalraRia.Threshold.Access;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Localization;
@@ -14,7 +14,7 @@ using ZalraRia.Threshold.Portals;
 using ZalraRia.Threshold.Runtime.Travel;
 using HarmonyLib;
 using Splatform;
-using CruciblePlugin = ZalraRia.Meadworks.Crucible.Plugin;
+using CruciblePlugin = ZalraRia.Cyribex.Crucible.Plugin;
 
 namespace ZalraRia.Threshold.Runtime.Portals;
 
@@ -114,7 +114,7 @@ public static class ThresholdPortalEdits
             PortalEntry? entry = ThresholdTravel.EntryOf(__instance);
             if (entry is null ||
                 PortalAccessRules.EffectiveMode(entry.Mode,
-                    config.Get(ThresholdSettings.Access.AccessModesEnabled)) == AccessMode.Default)
+                    config.Get(ThresholdSettings.Access.AccessModesEnabled)) == AccessMode.Public)
             {
                 return true;
             }
@@ -249,14 +249,14 @@ public static class ThresholdPortalEdits
         // refusing every later edit.
         pending = null;
         Player? local = Player.m_localPlayer;
-        if (task.Status == TaskStatus.RanToCompletion && task.Result.State == OperationState.Succeeded)
+        if (task.Status == TaskStatus.RanToCompletion && task.Result.State == OperationState.Completed)
         {
-            // The reply is read only after a successful run in the Succeeded state.
+            // The reply is read only after a successful run in the Completed state.
             EditReply reply = task.Result.Reply!;
             if (reply.Refusal != EditRefusal.None && local != null)
             {
                 local.Message(MessageHud.MessageType.Center,
-                    reply.Refusal == EditRefusal.HubCapReached
+                    reply.Refusal == EditRefusal.LimitReached
                         ? ThresholdText.Format(PortalEdits.TextKey(reply.Refusal), reply.Argument)
                         : ThresholdText.Text(PortalEdits.TextKey(reply.Refusal)));
             }
@@ -590,7 +590,7 @@ public static class ThresholdPortalEdits
                 builder.Append('\n').Append(ThresholdText.Format("hover_hub", entry.HubName));
             }
 
-            builder.Append('\n').Append(ThresholdText.Text(ThresholdModules.Mode == TeleportMode.Portal
+            builder.Append('\n').Append(ThresholdText.Text(ThresholdModules.Mode == TeleportMode.TargetTeleport
                 ? "hover_target"
                 : "hover_walk_in"));
 

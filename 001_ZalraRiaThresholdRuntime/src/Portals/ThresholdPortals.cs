@@ -47,7 +47,7 @@ namespace ZalraRia.Threshold.Runtime.Portals
 
         public static void Initialize(ProductRegistration registration)
         {
-            operation = Plugin.Services.Operations.Register(
+            operation = ZalraRia.Cyribex.Crucible.Plugin.Services.Operations.Register(
                 registration,
                 new OperationDescriptor(OperationId, new Version(1, 0)),
                 new Codec(),
@@ -98,9 +98,9 @@ namespace ZalraRia.Threshold.Runtime.Portals
         {
             // A session change drops the pending request, pages and prefab cache, so nothing from
             // an earlier world leaks into this one.
-            if (Plugin.Session.Generation != session)
+            if (ZalraRia.Cyribex.Crucible.Plugin.Session.Generation != session)
             {
-                session = Plugin.Session.Generation;
+                session = ZalraRia.Cyribex.Crucible.Plugin.Session.Generation;
                 ResetSession();
             }
             var znet = ZNet.instance;
@@ -135,7 +135,7 @@ namespace ZalraRia.Threshold.Runtime.Portals
             if (!schedule.Due(now, ThresholdTravel.InSession || Map.ThresholdMapPins.Showing))
                 return;
             schedule.Sent(now);
-            pending = Plugin.RequestClient.InvokeAsync<PortalListRequest, PortalListPage>(
+            pending = ZalraRia.Cyribex.Crucible.Plugin.RequestClient.InvokeAsync<PortalListRequest, PortalListPage>(
                 OperationId, assembly.Next(), CancellationToken.None);
         }
 
@@ -149,7 +149,7 @@ namespace ZalraRia.Threshold.Runtime.Portals
             var znet = ZNet.instance;
             if (znet == null || !znet.IsServer() || ZDOMan.instance == null
                 || !ThresholdModules.ServerActive()
-                || context.Session.Generation != Plugin.Session.Generation)
+                || context.Session.Generation != ZalraRia.Cyribex.Crucible.Plugin.Session.Generation)
                 return OperationExecution<PortalListPage>.Rejected("ThresholdInactive");
             RebuildLocal(false);
             // A client that already holds this version gets an empty unchanged reply instead of a

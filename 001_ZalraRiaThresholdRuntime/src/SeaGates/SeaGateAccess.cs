@@ -1,4 +1,3 @@
-using Crucible.Core;
 using HarmonyLib;
 using ZalraRia.Threshold.Access;
 using ZalraRia.Threshold.Config;
@@ -138,7 +137,7 @@ public static class GateAccess
     {
         // The reason is preset so the NoPortals branch returns with it. A false return also leaves
         // it set, so callers must check the result first.
-        reason = TravelRules.TextKey(TravelRefusal.Envdom);
+        reason = TravelRules.TextKey(TravelRefusal.WorldBlocked);
         var zone = ZoneSystem.instance;
         if (zone == null) return false;
         if (zone.GetGlobalKey(GlobalKeys.NoPortals))
@@ -149,7 +148,7 @@ public static class GateAccess
             RandEventSystem.instance != null && RandEventSystem.instance.GetBossEvent() != null,
             zone.GetGlobalKey(GlobalKeys.EikthyrAwake, out erupted) ? erupted : 0f))
         {
-            reason = TravelRules.TextKey(TravelRefusal.Boss);
+            reason = TravelRules.TextKey(TravelRefusal.BossBlocked);
             return true;
         }
         return false;

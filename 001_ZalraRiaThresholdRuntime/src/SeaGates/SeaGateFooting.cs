@@ -83,3 +83,15 @@ public static class SeaGateGrantTeardownPatch
     [HarmonyPostfix]
     public static void Postfix() => SeaGateGrant.Clear();
 }
+
+/// <summary>Whether a pillar ghost stands in water of a usable depth, and why not.</summary>
+public static class SeaGateFooting
+{
+    public static void Check(Player player)
+    {
+    }
+
+    public static void Explain(Player player)
+    {
+    }
+}

@@ -1,4 +1,3 @@
-using Crucible.Core;
 using UnityEngine;
 using ZalraRia.Threshold.Access;
 

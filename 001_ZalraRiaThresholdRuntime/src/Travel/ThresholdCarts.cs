@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalraRia.Meadworks.Crucible;
+using ZalraRia.Cyribex.Crucible;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Portals;
 using ZalraRia.Threshold.Routing;
@@ -257,8 +257,8 @@ public static class ThresholdCarts
     /// <summary>The player line for an outcome, empty when there is nothing to say.</summary>
     public static string Message(CartOutcome outcome) => outcome switch
     {
-        CartOutcome.Blocked => ThresholdText.Text("cart_blocked"),
-        CartOutcome.Stayed => ThresholdText.Text("cart_stays"),
+        CartOutcome.Refuse => ThresholdText.Text("cart_blocked"),
+        CartOutcome.StayBusy => ThresholdText.Text("cart_stays"),
         _ => ""
     };
 

@@ -74,7 +74,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // The state is taken before the portal runs, since IsTeleporting is already true
             // afterwards and could not tell a new jump from one in progress.
             __state = player != null && player == Player.m_localPlayer && !player.IsTeleporting() && ThresholdModules.Active()
-                && ThresholdModules.Mode == TeleportMode.ThresholdOnly;
+                && ThresholdModules.Mode == TeleportMode.Default;
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalraRia.Meadworks.Crucible;
+using ZalraRia.Cyribex.Crucible;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Portals;
 using ZalraRia.Threshold.Routing;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using ZalraRia.Meadworks.Crucible;
+using ZalraRia.Cyribex.Crucible;
 using ZalraRia.Threshold.Access;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Picker;
@@ -91,14 +91,14 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 }
 
                 var route = RouteTable.Decide(Facts(PortalAction.Enter, entry, null));
-                if (route.Kind != RouteKind.OpenAtlas) return true;
+                if (route.Kind != RouteKind.OpenPicker) return true;
 
                 //a session already running for this portal is left alone
                 if (Source == __instance && InSession) return false;
                 // With no host there is no window: any mode other than tagged falls back to the
                 // game's jump.
                 if (Host == null || CanHost?.Invoke() == false)
-                    return ThresholdModules.Mode != TeleportMode.Tagged; //a headless tagged portal stays sealed
+                    return ThresholdModules.Mode != TeleportMode.TargetTeleport; //a headless tagged portal stays sealed
                 // Recorded so OpenPending can tell that the mode changed between the walk-in and
                 // the window opening.
                 sessionMode = ThresholdModules.Mode;
@@ -153,7 +153,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
 
             // Cleared before the game's jump so InSession is false while it runs.
             Source = null;
-            if (player == null || source == null || ThresholdModules.Mode == TeleportMode.Tagged) return;
+            if (player == null || source == null || ThresholdModules.Mode == TeleportMode.TargetTeleport) return;
             //no window: run the game's own jump, which keeps the teleport animation, and the
             //arrival hook settles the carts
             vanillaJump = true;
@@ -169,7 +169,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // An invalid view or inactive routing leaves the game's own answer untouched.
             if (__instance == null || !ThresholdModules.PortalRoutingActive() || SourceZdo(__instance) == null)
                 return;
-            __result = ThresholdModules.Mode != TeleportMode.Tagged || (EntryOf(__instance)?.IsTagged == true);
+            __result = ThresholdModules.Mode != TeleportMode.TargetTeleport || (EntryOf(__instance)?.IsTagged == true);
         }
 
         /// <summary>Called when the picker or the Atlas closes, whatever the outcome.</summary>
@@ -187,7 +187,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             var entry = SourceEntry;
             if (entry == null || !ThresholdModules.PortalRoutingActive()) return null;
             var route = RouteTable.Decide(Facts(PortalAction.ReturnToHub, entry, null));
-            return route.Kind == RouteKind.TravelToReturn ? route.Target : null;
+            return route.Kind == RouteKind.TravelToHub ? route.Target : null;
         }
 
         /// <summary>The window picked a destination: travel there from the source portal.</summary>
@@ -200,8 +200,8 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // The mode may have changed while the window was open, so entry is checked again at
             // pick time.
             if (destination == null || !PortalModeRules.CanEnter(ThresholdModules.Mode, source)) return false;
-            if (ThresholdModules.Mode == TeleportMode.Tagged && !destination.IsTagged) return false;
-            return Go(RouteTable.Decide(Facts(PortalAction.TravelTo, source, destination)));
+            if (ThresholdModules.Mode == TeleportMode.TargetTeleport && !destination.IsTagged) return false;
+            return Go(RouteTable.Decide(Facts(PortalAction.Pick, source, destination)));
         }
 
         /// <summary>The window's hub button: travel to the source portal's hub.</summary>
@@ -254,7 +254,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             }
             var destination = plan.Target;
             //the destination may have changed since the board was read
-            if (ThresholdModules.Mode == TeleportMode.Tagged && !destination.IsTagged) return false;
+            if (ThresholdModules.Mode == TeleportMode.TargetTeleport && !destination.IsTagged) return false;
 
             // The exit sits at the destination's position and yaw, offset by the source portal's
             // exit distance.
@@ -265,7 +265,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             var cartOutcome = ThresholdCarts.Decide(cart, settings, source.m_allowAllItems,
                 destination.AllowsAllItems, load =>
                     Teleportable(load, settings));
-            if (cartOutcome == CartOutcome.Refused)
+            if (cartOutcome == CartOutcome.Refuse)
             {
                 player.Message(MessageHud.MessageType.Center, ThresholdCarts.Message(cartOutcome));
                 return false;
@@ -283,13 +283,13 @@ namespace ZalraRia.Threshold.Runtime.Travel
             ThresholdJumps.Started(player);
             ThresholdArrival.Begin(player);
             ThresholdTames.Begin(pets, exit, destination.Yaw);
-            if (cartOutcome == CartOutcome.Carried)
+            if (cartOutcome == CartOutcome.Bring)
                 ThresholdCarts.Begin(cart, exit, destination.Yaw);
-            else if (cartOutcome == CartOutcome.Left)
+            else if (cartOutcome == CartOutcome.StayBusy)
                 player.Message(MessageHud.MessageType.Center, ThresholdCarts.Message(cartOutcome));
 
             // Fuel is removed last, so only a trip that actually started spends it.
-            if (plan.Fuel.Outcome == FuelOutcome.Spent)
+            if (plan.Fuel.Outcome == FuelOutcome.Consume)
                 inventory.RemoveItem(fuelName, plan.Fuel.Amount);
 
             Game.instance?.IncrementPlayerStat(PlayerStatType.PortalsUsed);
@@ -329,9 +329,9 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // A key that starts with "$" is shown as is, and only the fuel refusal fills in an
             // amount and a name.
             var text = key.StartsWith("$", StringComparison.Ordinal) ? key :
-                plan.Refusal == TravelRefusal.NoFuel
-                    ? ThresholdText.Format(key, plan.Fuel.Amount, Localization.instance != null
-                        ? Localization.instance.Localize(fuelName) : fuelName)
+                plan.Refusal == TravelRefusal.Fuel
+                    ? ThresholdText.Format(key, plan.Fuel.Amount, global::Localization.instance != null
+                        ? global::Localization.instance.Localize(fuelName) : fuelName)
                     : ThresholdText.Text(key);
             player.Message(MessageHud.MessageType.Center, text);
         }

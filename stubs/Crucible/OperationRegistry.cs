@@ -1,0 +1,96 @@
+// Stand-in for the Crucible framework's operation registry and request client (ZalraRia.Cyribex.Crucible): only the members this plug-in calls.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ZalraRia.Cyribex.Crucible
+{
+    /// <summary>The operations registered in this process, by id.</summary>
+    public sealed class OperationRegistry
+    {
+        private readonly Dictionary<string, Registered> operations = new Dictionary<string, Registered>(StringComparer.Ordinal);
+
+        internal sealed class Registered(ProductRegistration product, object codec, Func<AuthorityContext, object, object> handler)
+        {
+            internal ProductRegistration Product { get; } = product;
+            internal object Codec { get; } = codec;
+            internal Func<AuthorityContext, object, object> Handler { get; } = handler;
+        }
+
+        public IDisposable Register<TRequest, TReply>(ProductRegistration product, OperationDescriptor descriptor,
+            IOperationCodec<TRequest, TReply> codec, Func<AuthorityContext, TRequest, OperationExecution<TReply>> handler)
+        {
+            if (product == null || !product.IsActive)
+                throw new InvalidOperationException("An active product registration is required.");
+            if (descriptor == null || codec == null || handler == null)
+                throw new ArgumentNullException(descriptor == null ? nameof(descriptor) : codec == null ? nameof(codec) : nameof(handler));
+            if (operations.ContainsKey(descriptor.Id))
+                throw new InvalidOperationException(descriptor.Id + " is already registered.");
+            Registered entry = new Registered(product, codec, (context, request) => handler(context, (TRequest)request));
+            operations.Add(descriptor.Id, entry);
+            return new Disposal(() =>
+            {
+                Registered current;
+                if (operations.TryGetValue(descriptor.Id, out current) && ReferenceEquals(current, entry))
+                    operations.Remove(descriptor.Id);
+            });
+        }
+
+        internal Registered Find(string id)
+        {
+            Registered entry;
+            return id != null && operations.TryGetValue(id, out entry) ? entry : null;
+        }
+
+    }
+
+    /// <summary>
+    /// Sends a request to the authority. In this one process the authority is here: the request is
+    /// encoded, decoded, handled, and the reply encoded and decoded again, as over the wire.
+    /// </summary>
+    public sealed class RequestClient
+    {
+        private readonly OperationRegistry operations;
+
+        internal RequestClient(OperationRegistry operations)
+        {
+            this.operations = operations;
+        }
+
+        public Task<OperationResult<TReply>> InvokeAsync<TRequest, TReply>(string operationId, TRequest request,
+            CancellationToken cancellation)
+        {
+            if (cancellation.IsCancellationRequested)
+                return Task.FromCanceled<OperationResult<TReply>>(cancellation);
+            return Task.FromResult(Invoke<TRequest, TReply>(operationId, request));
+        }
+
+        private OperationResult<TReply> Invoke<TRequest, TReply>(string operationId, TRequest request)
+        {
+            OperationRegistry.Registered entry = operations.Find(operationId);
+            if (entry == null || !entry.Product.IsActive)
+                return Failed<TReply>("No active operation " + operationId + ".");
+            if (entry.Codec is not IOperationCodec<TRequest, TReply> codec)
+                return Failed<TReply>(operationId + " does not carry these request and reply types.");
+            try
+            {
+                byte[] sent = codec.EncodeRequest(request);
+                SessionSnapshot session = Plugin.Session;
+                AuthorityContext context = new AuthorityContext(session, true, "0", session.IsAuthority);
+                OperationExecution<TReply> execution = (OperationExecution<TReply>)entry.Handler(context, codec.DecodeRequest(sent));
+                if (!execution.Accepted)
+                    return new OperationResult<TReply>(OperationState.Rejected, default, execution.Reason);
+                byte[] answer = codec.EncodeReply(execution.Reply);
+                return new OperationResult<TReply>(OperationState.Completed, codec.DecodeReply(answer), "");
+            }
+            catch (Exception e)
+            {
+                return Failed<TReply>(e.GetType().Name + ": " + e.Message);
+            }
+        }
+
+        private static OperationResult<TReply> Failed<TReply>(string reason)
+            => new OperationResult<TReply>(OperationState.Failed, default, reason);
+    }
+}

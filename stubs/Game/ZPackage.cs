@@ -1,0 +1,36 @@
+// Stand-in for the game's ZPackage (global namespace): only the members this plug-in calls.
+// A byte buffer written and read in order, as the game sends it over the wire.
+using System.IO;
+using System.Text;
+
+public class ZPackage
+{
+    private readonly MemoryStream m_stream;
+    private readonly BinaryWriter m_writer;
+    private readonly BinaryReader m_reader;
+
+    public ZPackage() : this(new byte[0])
+    {
+    }
+
+    public ZPackage(byte[] data)
+    {
+        m_stream = new MemoryStream();
+        m_stream.Write(data, 0, data.Length);
+        m_stream.Position = 0;
+        m_writer = new BinaryWriter(m_stream, Encoding.UTF8, true);
+        m_reader = new BinaryReader(m_stream, Encoding.UTF8, true);
+    }
+
+    public byte[] GetArray() => m_stream.ToArray();
+
+    public void Write(bool data) => m_writer.Write(data);
+    public void Write(int data) => m_writer.Write(data);
+    public void Write(long data) => m_writer.Write(data);
+    public void Write(string data) => m_writer.Write(data ?? "");
+
+    public bool ReadBool() => m_reader.ReadBoolean();
+    public int ReadInt() => m_reader.ReadInt32();
+    public long ReadLong() => m_reader.ReadInt64();
+    public string ReadString() => m_reader.ReadString();
+}

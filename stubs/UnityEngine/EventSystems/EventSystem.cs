@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine's EventSystem (UnityEngine.EventSystems): only the members this plug-in calls.
+// The first one enabled becomes current, as in Unity; it keeps the selected object.
+namespace UnityEngine.EventSystems;
+
+public class EventSystem : MonoBehaviour
+{
+    public static EventSystem current { get; set; }
+
+    public GameObject currentSelectedGameObject { get; private set; }
+
+    public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+    private void OnEnable() => current ??= this;
+
+    private void OnDisable()
+    {
+        if (current == this)
+            current = null;
+    }
+}
