@@ -182,6 +182,7 @@ public sealed partial class HostSession : IDisposable
             main.AddComponent<Hud>();
             main.AddComponent<MessageHud>();
             main.AddComponent<TextInput>();
+            main.AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
         foreach (string portal in new[] { "portal_wood", "portal_stone" })
             scene.m_prefabs.Add(Prefab(portal, typeof(Piece), typeof(TeleportWorld)));
@@ -199,14 +200,16 @@ public sealed partial class HostSession : IDisposable
         PlatformManager.DistributionPlatform = new HostPlatform("Steam_" + PlayerId);
     }
 
-    // A prefab: an inactive object the scene copies from, with a network view and the given parts.
+    // A prefab: an object the scene copies from, with a network view and the given parts; as in the
+    // game, a prefab's view takes no ZDO.
     private static GameObject Prefab(string name, params Type[] parts)
     {
+        ZNetView.m_forceDisableInit = true;
         var prefab = new GameObject(name);
-        prefab.SetActive(false);
         prefab.AddComponent<ZNetView>();
         foreach (Type part in parts)
             prefab.AddComponent(part);
+        ZNetView.m_forceDisableInit = false;
         return prefab;
     }
 
