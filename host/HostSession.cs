@@ -85,9 +85,9 @@ public sealed partial class HostSession : IDisposable
             return;
         stopped = true;
         Object.Destroy(loader);
+        foreach (GameObject built in Live().Where(go => go != null && go != main))
+            Object.Destroy(built);
         Object.Destroy(main);
-        if (Player != null)
-            Object.Destroy(Player.gameObject);
     });
 
     public void Dispose() => Stop();
@@ -103,6 +103,7 @@ public sealed partial class HostSession : IDisposable
                 go.SendMessage("Update");
             foreach (GameObject go in live.Where(go => go != null))
                 go.SendMessage("LateUpdate");
+            ZalraRia.Cyribex.Crucible.Plugin.RequestClient?.Update();
             Input.NextFrame();
         }
     }
@@ -118,16 +119,26 @@ public sealed partial class HostSession : IDisposable
     {
         if (MessageHud.instance != null && MessageHud.instance.m_centerMessage.Length > 0)
             Console.WriteLine("message: " + MessageHud.instance.m_centerMessage);
+        foreach (var notice in ZalraRia.Cyribex.Crucible.UI.KitNotices.Shown)
+            Console.WriteLine("notice: " + notice.Text);
         foreach (var window in ZalraRia.Cyribex.Crucible.UI.KitWindow.All.Where(w => w.IsOpen))
         {
             Console.WriteLine("window " + window.Id + ":");
             foreach (string shown in Shown(window.transform))
                 Console.WriteLine("  " + shown);
         }
+        foreach (Transform panel in MapPanels())
+        {
+            Console.WriteLine("on the large map, " + panel.name + ":");
+            foreach (string shown in Shown(panel))
+                Console.WriteLine("  " + shown);
+        }
+        ShowMap();
         if (Player != null)
         {
             Vector3 at = Player.transform.position;
             Console.WriteLine(FormattableString.Invariant($"player at {at.x:0.#} {at.y:0.#} {at.z:0.#}"));
+            ShowAround();
         }
     }
 
@@ -164,11 +175,12 @@ public sealed partial class HostSession : IDisposable
     private void BuildWorld()
     {
         new ZDOMan(SessionId);
-        new ZRoutedRpc(true);
+        new ZRoutedRpc(!Options.Client);
         main = new GameObject("_GameMain");
         main.SetActive(false);
         var net = main.AddComponent<ZNet>();
-        net.m_isServer = true;
+        net.m_isServer = !Options.Client;
+        JoinServer(net);
         net.m_isDedicated = Options.Headless;
         net.m_worldUID = 4242;
         var scene = main.AddComponent<ZNetScene>();
@@ -178,16 +190,21 @@ public sealed partial class HostSession : IDisposable
         main.AddComponent<ObjectDB>();
         if (!Options.Headless)
         {
-            main.AddComponent<Minimap>();
-            main.AddComponent<Hud>();
+            LargeMap(MapImages(main.AddComponent<Minimap>()));
+            LoadingScreen(main.AddComponent<Hud>());
+            main.AddComponent<InventoryGui>();
             main.AddComponent<MessageHud>();
             main.AddComponent<TextInput>();
             main.AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
         foreach (string portal in new[] { "portal_wood", "portal_stone" })
-            scene.m_prefabs.Add(Prefab(portal, typeof(Piece), typeof(TeleportWorld)));
+            scene.m_prefabs.Add(PortalPrefab(portal));
         scene.m_prefabs.Last().GetComponent<TeleportWorld>().m_allowAllItems = true;
+        scene.m_prefabs.Add(Ward());
+        // Portal prefabs another mod adds, under their own names.
+        scene.m_prefabs.AddRange(Options.PortalPrefabs.Select(PortalPrefab));
         main.SetActive(true);
+        SeaWorld();
         if (Options.Headless)
             return;
         var body = new GameObject("Player");
@@ -218,16 +235,20 @@ public sealed partial class HostSession : IDisposable
     {
         CyribexHeadless.AllowsUi = !Options.Headless;
         if (Options.CrucibleReady)
-            ZalraRia.Cyribex.Crucible.Plugin.Start();
+            ZalraRia.Cyribex.Crucible.Plugin.Start(Options.Client ? SessionRole.Client : SessionRole.Host, 1, Options.ServerWithout.ToArray());
         else
             ZalraRia.Cyribex.Crucible.Plugin.Stop();
+        ConnectPlayers();
         Directory.CreateDirectory(Options.ConfigFolder);
         Paths.ConfigPath = Options.ConfigFolder;
         Chainloader.PluginInfos.Clear();
         var metadata = typeof(Plugin).GetCustomAttribute<BepInPlugin>();
         Chainloader.PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata };
+        foreach (string other in Options.Plugins)
+            Chainloader.PluginInfos[other] = new PluginInfo { Metadata = new BepInPlugin(other, other, "1.0.0") };
         loader = new GameObject("BepInEx_Manager");
         Plugin = loader.AddComponent<Plugin>();
+        Chainloader.PluginInfos[metadata.GUID].Instance = Plugin;
         loader.SendMessage("Start");
     }
 

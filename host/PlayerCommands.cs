@@ -23,7 +23,7 @@ public sealed partial class HostSession
         GameObject prefab = ZNetScene.instance.GetPrefab(args[0]);
         if (prefab == null || prefab.GetComponent<Piece>() == null)
             throw new ArgumentException("no piece named " + args[0]);
-        var ghost = new GameObject(args[0] + " ghost");
+        var ghost = new GameObject(args[0] + "(Clone)");
         ghost.transform.position = new Vector3(Number(args[1]), 0f, Number(args[2]));
         Player.m_placementGhost = ghost;
         bool placed = Player.TryPlacePiece(prefab.GetComponent<Piece>());
@@ -75,7 +75,8 @@ public sealed partial class HostSession
     [HostCommand("type", "<text>")]
     private void Type(string[] args)
     {
-        var fields = KitCanvas.Root == null ? new KitTextField[0] : KitCanvas.Root.GetComponentsInChildren<KitTextField>();
+        var fields = (KitCanvas.Root == null ? new KitTextField[0] : KitCanvas.Root.GetComponentsInChildren<KitTextField>())
+            .Concat(MapPanels().SelectMany(p => p.GetComponentsInChildren<KitTextField>())).ToArray();
         GameObject focused = UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
         KitTextField field = fields.FirstOrDefault(f => f.gameObject == focused) ?? fields.FirstOrDefault();
         if (field == null)
@@ -105,17 +106,18 @@ public sealed partial class HostSession
         string[] parts = string.Join(" ", args).Split('=', 2);
         if (parts.Length < 2 || Plugin.Settings == null)
             throw new ArgumentException("a setting and a value are needed");
-        string name = parts[0].Trim();
-        ThresholdSetting setting = ThresholdSettings.All.FirstOrDefault(s =>
-            string.Equals(s.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(s.Id, name, StringComparison.OrdinalIgnoreCase)
-            || string.Equals(s.Section.Substring(s.Section.IndexOf(" - ", StringComparison.Ordinal) + 3) + "." + s.Key, name, StringComparison.OrdinalIgnoreCase));
-        if (setting == null)
-            throw new ArgumentException("no setting named " + name);
+        ThresholdSetting setting = Setting(parts[0].Trim());
         var entry = Plugin.Settings.Entry(setting);
         entry.SetSerializedValue(parts[1].Trim());
         Console.WriteLine(setting.Id + " = " + entry.GetSerializedValue());
         Frames(1);
     }
+
+    // A setting by its Section.Key, its key alone, or its section's name and key (Map.Show Map Labels).
+    private static ThresholdSetting Setting(string name) => ThresholdSettings.All.FirstOrDefault(s =>
+            string.Equals(s.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(s.Id, name, StringComparison.OrdinalIgnoreCase)
+            || string.Equals(s.Section.Substring(s.Section.IndexOf(" - ", StringComparison.Ordinal) + 3) + "." + s.Key, name, StringComparison.OrdinalIgnoreCase))
+        ?? throw new ArgumentException("no setting named " + name);
 
     [HostCommand("mode", "<Map|TargetTeleport|Default>")]
     private void Mode(string[] args) => Set(new[] { ThresholdSettings.General.TeleportMode.Id, "=" }.Concat(args).ToArray());
@@ -134,10 +136,11 @@ public sealed partial class HostSession
         return portal;
     }
 
-    // The buttons the player can see: those of the kit's canvas, in the order they are shown.
-    private static IEnumerable<Button> Buttons() => KitCanvas.Root == null
+    // The buttons the player can see: those of the kit's canvas and of the panels on the large map, in the order they are shown.
+    private static IEnumerable<Button> Buttons() => (KitCanvas.Root == null
         ? Enumerable.Empty<Button>()
-        : KitCanvas.Root.GetComponentsInChildren<Button>().Where(b => b.interactable);
+        : KitCanvas.Root.GetComponentsInChildren<Button>()).Concat(MapPanels().SelectMany(p => p.GetComponentsInChildren<Button>()))
+        .Where(b => b.interactable);
 
     private static string Label(Button button) => button.GetComponentInChildren<TMPro.TMP_Text>()?.text ?? "";
 

@@ -65,7 +65,7 @@ public static class ThresholdModules
     }
 
     /// <summary>
-    /// With no settings bound, All is assumed.
+    /// With no settings bound, Map is assumed.
     /// </summary>
     public static TeleportMode Mode { get { ThresholdConfig cfg = Plugin.Settings; return cfg == null ? TeleportMode.Map : cfg.Get(ThresholdSettings.General.TeleportMode); } }
 

@@ -30,6 +30,9 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
+        /// <summary>The entry bound under a section and key; KeyNotFoundException when there is none.</summary>
+        public ConfigEntryBase this[ConfigDefinition key] => entries[key];
+
         /// <summary>Whether setting an entry's value writes the file at once.</summary>
         public bool SaveOnConfigSet { get; set; } = true;
 

@@ -1,4 +1,6 @@
 // Stand-in for the Crucible framework's authority decisions (ZalraRia.Cyribex.Crucible): only the members this plug-in calls.
+using System.Linq;
+
 namespace ZalraRia.Cyribex.Crucible
 {
     /// <summary>Who owns a setting's value.</summary>
@@ -27,7 +29,9 @@ namespace ZalraRia.Cyribex.Crucible
     {
         None,
         RequirementInactive,
+        /// <summary>The framework a required product needs at both ends is missing at the other end.</summary>
         RequiredClientMissing,
+        /// <summary>A required product is missing on the server.</summary>
         RequiredServerMissing,
     }
 
@@ -36,9 +40,8 @@ namespace ZalraRia.Cyribex.Crucible
     public static class CyribexAuthority
     {
         /// <summary>
-        /// Whether the product is registered and active while the framework is ready. In one
-        /// process the required counterpart is always present, so the only reason left is an
-        /// inactive requirement.
+        /// Whether the product is registered and active while the framework is ready, and, for a
+        /// product every peer must run, whether a client's server runs the framework and the product.
         /// </summary>
         public static bool ProductActive(string product, ref ConfigBlockReason reason)
         {
@@ -47,6 +50,19 @@ namespace ZalraRia.Cyribex.Crucible
             {
                 reason = ConfigBlockReason.RequirementInactive;
                 return false;
+            }
+            if (registration.Metadata.Policy == MultiplayerPolicy.Required && Plugin.Session.ServerWithout.Length > 0)
+            {
+                if (Plugin.Session.ServerWithout.Contains(Plugin.Guid))
+                {
+                    reason = ConfigBlockReason.RequiredClientMissing;
+                    return false;
+                }
+                if (Plugin.Session.ServerWithout.Contains(product))
+                {
+                    reason = ConfigBlockReason.RequiredServerMissing;
+                    return false;
+                }
             }
             reason = ConfigBlockReason.None;
             return true;

@@ -1,6 +1,8 @@
 // Stand-in for the Crucible framework's operation registry and request client (ZalraRia.Cyribex.Crucible): only the members this plug-in calls.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -51,19 +53,48 @@ namespace ZalraRia.Cyribex.Crucible
     /// </summary>
     public sealed class RequestClient
     {
+        /// <summary>How long a request waits for its reply before it ends as failed.</summary>
+        public const double ReplySeconds = 10;
+
         private readonly OperationRegistry operations;
+        private readonly List<(double Due, Action GiveUp)> waiting = new List<(double, Action)>();
 
         internal RequestClient(OperationRegistry operations)
         {
             this.operations = operations;
         }
 
+        /// <summary>
+        /// Where each request comes from, as the host says: the peer id of a client's connection, whose requests
+        /// arrive at the server from it, or 0 for this process's own player.
+        /// </summary>
+        public Func<long> Sender { get; set; }
+
+        /// <summary>Replies are lost on the way back, as on a failing network; the host sets it.</summary>
+        public bool LosesReplies { get; set; }
+
         public Task<OperationResult<TReply>> InvokeAsync<TRequest, TReply>(string operationId, TRequest request,
             CancellationToken cancellation)
         {
             if (cancellation.IsCancellationRequested)
                 return Task.FromCanceled<OperationResult<TReply>>(cancellation);
-            return Task.FromResult(Invoke<TRequest, TReply>(operationId, request));
+            OperationResult<TReply> result = Invoke<TRequest, TReply>(operationId, request);
+            if (!LosesReplies)
+                return Task.FromResult(result);
+            TaskCompletionSource<OperationResult<TReply>> lost = new TaskCompletionSource<OperationResult<TReply>>();
+            waiting.Add((UnityEngine.Time.realtimeSinceStartupAsDouble + ReplySeconds, () => lost.TrySetResult(Failed<TReply>("No reply came."))));
+            return lost.Task;
+        }
+
+        /// <summary>Each frame: a request whose reply did not come in time ends as failed.</summary>
+        public void Update()
+        {
+            double now = UnityEngine.Time.realtimeSinceStartupAsDouble;
+            foreach ((double Due, Action GiveUp) overdue in waiting.Where(w => w.Due <= now).ToList())
+            {
+                waiting.Remove(overdue);
+                overdue.GiveUp();
+            }
         }
 
         private OperationResult<TReply> Invoke<TRequest, TReply>(string operationId, TRequest request)
@@ -77,7 +108,10 @@ namespace ZalraRia.Cyribex.Crucible
             {
                 byte[] sent = codec.EncodeRequest(request);
                 SessionSnapshot session = Plugin.Session;
-                AuthorityContext context = new AuthorityContext(session, true, "0", session.IsAuthority);
+                long sender = Sender?.Invoke() ?? 0;
+                AuthorityContext context = sender == 0
+                    ? new AuthorityContext(session, true, "0", session.IsAuthority)
+                    : new AuthorityContext(session, false, sender.ToString(CultureInfo.InvariantCulture), IsAdmin(sender));
                 OperationExecution<TReply> execution = (OperationExecution<TReply>)entry.Handler(context, codec.DecodeRequest(sent));
                 if (!execution.Accepted)
                     return new OperationResult<TReply>(OperationState.Rejected, default, execution.Reason);
@@ -88,6 +122,13 @@ namespace ZalraRia.Cyribex.Crucible
             {
                 return Failed<TReply>(e.GetType().Name + ": " + e.Message);
             }
+        }
+
+        // A peer is an admin when its host name is on the game's admin list.
+        private static bool IsAdmin(long peer)
+        {
+            string host = ZNet.instance?.GetPeer(peer)?.m_socket?.GetHostName();
+            return host != null && ZNet.instance.IsAdmin(host);
         }
 
         private static OperationResult<TReply> Failed<TReply>(string reason)

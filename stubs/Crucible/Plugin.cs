@@ -9,17 +9,22 @@ namespace ZalraRia.Cyribex.Crucible
     {
         private static long generations;
 
+        internal const string Guid = "com.cyribex.crucible";
+
         public static bool IsReady { get; private set; }
         public static CrucibleServices Services { get; private set; }
         public static SessionSnapshot Session { get; private set; }
         public static RequestClient RequestClient { get; private set; }
 
-        /// <summary>Starts the framework (and its UI where the process allows UI) with a new session.</summary>
-        public static void Start(SessionRole role = SessionRole.Host, long worldId = 1)
+        /// <summary>
+        /// Starts the framework (and its UI where the process allows UI) with a new session; a
+        /// client's server may lack the framework or some products.
+        /// </summary>
+        public static void Start(SessionRole role = SessionRole.Host, long worldId = 1, params string[] serverWithout)
         {
             Services = new CrucibleServices();
             RequestClient = new RequestClient(Services.Operations);
-            Session = new SessionSnapshot(++generations, role, worldId);
+            Session = new SessionSnapshot(++generations, role, worldId, role == SessionRole.Client ? serverWithout : new string[0]);
             UI.CrucibleUiPlugin.Start(CyribexHeadless.AllowsUi);
             IsReady = true;
         }

@@ -14,13 +14,17 @@ namespace ZalraRia.Cyribex.Crucible
     /// <summary>One session as the framework sees it; a new session has a new generation.</summary>
     public sealed class SessionSnapshot
     {
-        public SessionSnapshot(long generation, SessionRole role, long worldId)
+        public SessionSnapshot(long generation, SessionRole role, long worldId, string[] serverWithout)
         {
             Generation = generation;
             Role = role;
             SessionId = Guid.NewGuid().ToString("N");
             WorldId = worldId;
+            ServerWithout = serverWithout;
         }
+
+        /// <summary>The plug-in ids (the framework's own or a product's) a client's server does not run.</summary>
+        internal string[] ServerWithout { get; }
 
         public long Generation { get; }
         public SessionRole Role { get; }

@@ -95,6 +95,9 @@ namespace ZalraRia.Cyribex.Crucible
                 foreach (KeyValuePair<string, string> pair in overrides)
                     loaded[pair.Key] = pair.Value;
             texts = loaded;
+            // Each text is also a word of the game's own lookups, under the product's token namespace.
+            foreach (KeyValuePair<string, string> pair in loaded)
+                global::Localization.instance.AddWord("cyribex_" + translations.TokenNamespace + "_" + pair.Key, pair.Value);
         }
 
         public void Dispose()

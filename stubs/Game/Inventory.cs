@@ -1,4 +1,4 @@
-// Stand-in for the game's Inventory, ItemDrop (with ItemData and SharedData) and ObjectDB (global namespace):
+// Stand-in for the game's Inventory, ItemDrop (with ItemData and SharedData), ObjectDB and PieceTable (global namespace):
 // only the members this plug-in calls. Items are stacks of a shared kind, counted and taken by the kind's name.
 using System.Collections.Generic;
 using UnityEngine;
@@ -70,6 +70,8 @@ public class ItemDrop : MonoBehaviour
         {
             public string m_name = "";
             public bool m_teleportable = true;
+            // The pieces a tool such as the hammer builds.
+            public PieceTable m_buildPieces;
         }
     }
 }
@@ -89,4 +91,9 @@ public class ObjectDB : MonoBehaviour
     }
 
     public GameObject GetItemPrefab(string name) => m_items.Find(item => item != null && item.name == name);
+}
+
+public class PieceTable : MonoBehaviour
+{
+    public readonly List<GameObject> m_pieces = new();
 }

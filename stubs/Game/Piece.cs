@@ -8,7 +8,17 @@ using UnityEngine;
 public class Piece : MonoBehaviour
 {
     public Sprite m_icon;
+    public string m_name = "";
+    public string m_description = "";
+    public Requirement[] m_resources = new Requirement[0];
     public ZNetView m_nview;
+
+    // One item of what the piece costs.
+    public class Requirement
+    {
+        public ItemDrop m_resItem;
+        public int m_amount = 1;
+    }
 
     public void Awake() => m_nview = GetComponent<ZNetView>();
 

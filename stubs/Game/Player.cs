@@ -53,6 +53,10 @@ public class Player : Humanoid
             m_nview.GetZDO().SetPosition(transform.position);
     }
 
+    // Dying: the player's health is gone.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void OnDeath() => m_health = 0f;
+
     public static Player GetPlayer(long playerID) => s_players.Find(player => player.GetPlayerID() == playerID);
 
     public override bool IsPlayer() => true;

@@ -11,6 +11,8 @@ public class Ship : MonoBehaviour
     public ZNetView m_nview;
     public ShipControlls m_shipControlls;
     public readonly List<Player> m_players = new();
+    // How fast and which way the ship moves, as its rigid body carries it.
+    public Vector3 m_velocity;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake()
@@ -21,6 +23,22 @@ public class Ship : MonoBehaviour
     }
 
     public void OnDestroy() => s_currentShips.Remove(this);
+
+    public void Update() => CustomFixedUpdate(Time.deltaTime);
+
+    // The owner moves the ship, the players aboard with it; its ZDO follows.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void CustomFixedUpdate(float fixedDeltaTime)
+    {
+        if (m_nview == null || !m_nview.IsOwner())
+            return;
+        Vector3 step = m_velocity * fixedDeltaTime;
+        transform.position += step;
+        foreach (var player in m_players)
+            if (player != null)
+                player.transform.position += step;
+        m_nview.GetZDO().SetPosition(transform.position);
+    }
 
     // The ship the local player is aboard.
     public static Ship GetLocalShip() =>

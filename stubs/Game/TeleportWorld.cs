@@ -4,7 +4,7 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class TeleportWorld : MonoBehaviour, TextReceiver
+public class TeleportWorld : MonoBehaviour, Hoverable, Interactable, TextReceiver
 {
     public ZNetView m_nview;
     public float m_exitDistance = 1f;
@@ -28,6 +28,8 @@ public class TeleportWorld : MonoBehaviour, TextReceiver
         return Localization.instance.Localize(text);
     }
 
+    public string GetHoverName() => "$piece_portal";
+
     // Use: asks for a new tag where the player has access.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid human, bool hold, bool alt)
@@ -43,6 +45,9 @@ public class TeleportWorld : MonoBehaviour, TextReceiver
             TextInput.instance.RequestText(this, "$piece_portal_tag", 10);
         return true;
     }
+
+    // An item used on a portal does nothing.
+    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
 
     public string GetText() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetString(ZDOVars.s_tag, "") : "";
 
@@ -77,6 +82,9 @@ public class TeleportWorld : MonoBehaviour, TextReceiver
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool TargetFound() => Target() != null;
+
+    // The portal's look follows, moment by moment, whether its pair is found (which pairs it by tag).
+    public void Update() => TargetFound();
 
     // The game's own jump: to the front of the portal paired by tag, if what is carried may go through.
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -8,4 +8,5 @@ public static class ZDOVars
     public static readonly int s_playerID = "playerID".GetStableHashCode();
     public static readonly int s_tamed = "tamed".GetStableHashCode();
     public static readonly int s_user = "user".GetStableHashCode();
+    public static readonly int s_health = "health".GetStableHashCode();
 }

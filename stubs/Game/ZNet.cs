@@ -38,6 +38,9 @@ public class ZNet : MonoBehaviour
 
     public bool IsServer() => m_isServer;
 
+    // The world's clock, shared by every peer: it runs with the game's time.
+    public System.DateTime GetTime() => new System.DateTime(2000, 1, 1).AddSeconds(Time.time);
+
     public bool IsDedicated() => m_isDedicated;
 
     public long GetWorldUID() => m_worldUID;

@@ -31,6 +31,16 @@ public class ZNetScene : MonoBehaviour
 
     public GameObject GetPrefab(string name) => GetPrefab(name.GetStableHashCode());
 
+    // Destroys an object for good: its ZDO goes with it.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Destroy(GameObject go)
+    {
+        var view = go != null ? go.GetComponent<ZNetView>() : null;
+        if (view != null && view.GetZDO() != null && ZDOMan.instance != null)
+            ZDOMan.instance.DestroyZDO(view.GetZDO());
+        Object.Destroy(go);
+    }
+
     public ZNetView FindInstance(ZDO zdo)
     {
         if (zdo == null || !m_instances.TryGetValue(zdo, out var view))

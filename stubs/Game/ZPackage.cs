@@ -2,6 +2,7 @@
 // A byte buffer written and read in order, as the game sends it over the wire.
 using System.IO;
 using System.Text;
+using UnityEngine;
 
 public class ZPackage
 {
@@ -28,9 +29,16 @@ public class ZPackage
     public void Write(int data) => m_writer.Write(data);
     public void Write(long data) => m_writer.Write(data);
     public void Write(string data) => m_writer.Write(data ?? "");
+    public void Write(Vector3 v)
+    {
+        m_writer.Write(v.x);
+        m_writer.Write(v.y);
+        m_writer.Write(v.z);
+    }
 
     public bool ReadBool() => m_reader.ReadBoolean();
     public int ReadInt() => m_reader.ReadInt32();
     public long ReadLong() => m_reader.ReadInt64();
     public string ReadString() => m_reader.ReadString();
+    public Vector3 ReadVector3() => new(m_reader.ReadSingle(), m_reader.ReadSingle(), m_reader.ReadSingle());
 }

@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 
 public class ZRoutedRpc
 {
+    public const long Everybody = 0L;
+
     public static ZRoutedRpc instance;
 
     public long m_id;
@@ -25,6 +27,10 @@ public class ZRoutedRpc
     public void Register<T>(string name, Action<long, T> f) => m_functions.Add(name, f);
 
     public void Register<T, U>(string name, Action<long, T, U> f) => m_functions.Add(name, f);
+
+    // A call that arrived from a peer: the handler registered under the method's name runs with that peer as sender.
+    public void HandleRoutedRPC(long sender, string methodName, params object[] parameters) =>
+        m_functions.Invoke(sender, methodName, parameters);
 
     // To the server, which is this process.
     public void InvokeRoutedRPC(string methodName, params object[] parameters) =>

@@ -16,6 +16,8 @@ public class ZoneSystem : MonoBehaviour
     // Zones loaded around the reference position: this many each way.
     public int m_activeArea = 1;
     public float m_groundHeight;
+    // The sea's surface, the same everywhere.
+    public float m_waterLevel = 30f;
 
     private readonly HashSet<Vector2s> m_zones = new();
     private readonly Dictionary<GlobalKeys, float> m_globalKeys = new();
@@ -80,6 +82,8 @@ public class ZoneSystem : MonoBehaviour
         return IsZoneLoaded(GetZone(p)) && p.y >= m_groundHeight;
     }
 
+    public float GetGroundHeight(Vector3 p) => m_groundHeight;
+
     public void SetGlobalKey(GlobalKeys key, float value) => m_globalKeys[key] = value;
 
     public void RemoveGlobalKey(GlobalKeys key) => m_globalKeys.Remove(key);
@@ -111,7 +115,5 @@ public enum GlobalKeys
 {
     NoPortals,
     NoBossPortals,
-    EikthyrAwake,
-    noBossTeleport,
-    vegvisir,
+    activeBosses,
 }

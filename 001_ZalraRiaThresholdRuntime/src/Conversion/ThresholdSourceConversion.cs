@@ -39,15 +39,15 @@ namespace ZalraRia.Threshold.Runtime.Conversion {
             // The registration is held so that Dispose can withdraw it. Preview stores its plan in
             // current, and Apply accepts only that exact object.
             registration = CyribexConversion.Register(new ConversionRegistration(
-                wayfare ? "threshold.Wayfare" : "threshold.PortalSelector", "com.cyribex.threshold",
-                wayfare ? "com.Wayfare" : "sampleauthor.valheim.portalselector", SourceName,
+                wayfare ? WayfareImport.RegistrationId : PortalSelectorImport.RegistrationId, "com.cyribex.threshold",
+                wayfare ? WayfareImport.SourceGuid : PortalSelectorImport.SourceGuid, SourceName,
                 () => CanPreview && File.Exists(SourcePath), () => current = Preview(),
                 (document, choices, backup) => Apply(document, backup)));
         }
 
-        private string SourceName => wayfare ? "Wayfare" : "PortalSelector";
+        private string SourceName => wayfare ? WayfareImport.SourceName : PortalSelectorImport.SourceName;
         private string SourcePath => Path.Combine(Paths.ConfigPath,
-            wayfare ? "com.Wayfare.cfg" : "sampleauthor.valheim.portalselector.cfg");
+            wayfare ? WayfareImport.FileName : PortalSelectorImport.FileName);
 
         /// <summary>
         /// Preview and apply both require the live plugin, the session authority and a converter

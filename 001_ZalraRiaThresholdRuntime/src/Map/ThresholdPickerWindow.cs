@@ -102,6 +102,7 @@ public static class ThresholdPickerWindow
     private static float openGap;
     private static readonly PickerFailures failures = new();
     private static long failureSession = long.MinValue;
+    private static ThresholdMapPane pane;
 
     public static bool IsOpen => window != null && window.IsOpen;
     public static RectTransform Panel => window?.Panel;
@@ -168,6 +169,7 @@ public static class ThresholdPickerWindow
             Plugin.Log?.Warning($"Threshold: picker pad step failed: {e.GetType().Name}: {e.Message}");
         }
         KeepSelectedRowVisible();
+        pane?.Tick();
     }
 
     private static void Pad()
@@ -321,6 +323,11 @@ public static class ThresholdPickerWindow
             if (window != null && window.Panel == null) Teardown(); // rode a native rebuild; relive below
             if (window == null) Build();
             if (window == null) return false;
+            // With Use Game Map off, the plain map pane stands beside the list in place of the game's map.
+            pane?.Dispose();
+            pane = Plugin.Settings?.Get(ThresholdSettings.Map.UseGameMap) != false ? null
+                : ThresholdMapPane.Create(window.Panel, new Vector2(Size.x + 12f, 0f), new Vector2(Size.y, Size.y));
+            if (pane != null) { pane.OnPick = d => ThresholdTravel.TravelTo(d); pane.OnHomeChanged = _ => Rebuild(); }
             // Selection is reset before RebuildOrThrow, which carries over the previous selection
             // by id; without this a new open would preselect the last destination.
             selected = -1; // fresh open, nothing chosen until a row is picked
@@ -455,6 +462,7 @@ public static class ThresholdPickerWindow
             PrefabFilter.Parse(settings.Get(ThresholdSettings.General.PortalPrefabs)), builtStone)),
             source, ThresholdTravel.ReturnHub(), ThresholdHomeHub.Load(),
             settings.Get(ThresholdSettings.Access.AccessModesEnabled), builtStone);
+        pane?.Show(view.Plan);
         // The previous destination is matched by id in the new plan; if the search or a revision
         // filtered it out, selection becomes -1.
         selected = open != null ? view.LineOfPin(view.Plan.IndexOf(open.Id)) : -1; // -1 when it was filtered away
@@ -644,6 +652,7 @@ public static class ThresholdPickerWindow
         // destroyed.
         rows.Clear();
         padControls.Clear(); padReady = false; InvalidatePadList();
+        pane?.Dispose(); pane = null;
         window?.Destroy(); window = null; content = null; viewport = null;
         lastSelected = null; emptyText = null;
         returnHub = null; sourceHub = null; home = null; favourite = null; closeButton = null;

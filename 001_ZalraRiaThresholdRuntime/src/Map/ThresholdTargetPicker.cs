@@ -313,7 +313,7 @@ public static class ThresholdTargetPicker {
     }
 
     private static void SetText(Button button, string text) {
-        TMP_Text label = button.GetComponentInChildren<TMP_Text>();
+        TMP_Text label = button.GetComponentInChildren<TMP_Text>(true);
         if (label != null) label.text = text;
     }
 

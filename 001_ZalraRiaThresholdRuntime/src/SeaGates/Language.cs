@@ -11,8 +11,8 @@ public static class Language
 		string english
 	)
 	{
-		// For example, "wf_gate" becomes "$meadworks_threshold_gate".
-		return "$meadworks_threshold_" +
+		// For example, "wf_gate" becomes "$cyribex_threshold_gate".
+		return "$" + ThresholdCore.TokenPrefix +
 			Key(key);
 	}
 

@@ -142,11 +142,11 @@ public static class GateAccess
         if (zone == null) return false;
         if (zone.GetGlobalKey(GlobalKeys.NoPortals))
             return true;
-        // Stays 0 when the EikthyrAwake key is absent.
+        // Stays 0 when the activeBosses key is absent.
         float erupted = 0f;
         if (TravelRules.BossBlocked(zone.GetGlobalKey(GlobalKeys.NoBossPortals),
             RandEventSystem.instance != null && RandEventSystem.instance.GetBossEvent() != null,
-            zone.GetGlobalKey(GlobalKeys.EikthyrAwake, out erupted) ? erupted : 0f))
+            zone.GetGlobalKey(GlobalKeys.activeBosses, out erupted) ? erupted : 0f))
         {
             reason = TravelRules.TextKey(TravelRefusal.BossBlocked);
             return true;

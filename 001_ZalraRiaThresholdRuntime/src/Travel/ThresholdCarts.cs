@@ -63,9 +63,9 @@ public static class ThresholdCarts
         bool present = cart != null;
         bool claimed = netView != null && netView.IsValid() && netView.IsOwner() &&
                        container != null && inventory != null && !container.IsInUse();
-        // A cart whose load would not pass the strict check counts as restricted; the caller's
-        // teleportable check decides separately.
-        bool unrestricted = claimed && !inventory.IsTeleportable(true);
+        // A cart whose load passes the strict check is unrestricted; one that does not is hard
+        // blocked. The caller's teleportable check decides separately.
+        bool unrestricted = claimed && inventory.IsTeleportable(true);
 
         // Whether the load may travel is judged by the caller's check, which knows the request's scope.
         var outcome = CartRules.Decide(new CartFacts(

@@ -231,9 +231,9 @@ namespace ZalraRia.Threshold.Runtime.Travel
             //world restrictions are read at departure, not when the window opened
             var harvest = global != null && global.GetGlobalKey(GlobalKeys.NoPortals);
             var ending = global != null && TravelRules.BossBlocked(
-                global.GetGlobalKey(GlobalKeys.noBossTeleport),
+                global.GetGlobalKey(GlobalKeys.NoBossPortals),
                 RandEventSystem.instance != null && RandEventSystem.instance.GetBossEvent() != null,
-                global.GetGlobalKey(GlobalKeys.vegvisir, out var vegvisir) ? vegvisir : 0f);
+                global.GetGlobalKey(GlobalKeys.activeBosses, out var activeBosses) ? activeBosses : 0f);
             var ignore = settings.IgnoreTeleportRestrictions;
             var fuelOn = settings.Get(ThresholdSettings.Fuel.FuelEnabled);
             var fuelPrefab = settings.Get(ThresholdSettings.Fuel.FuelItem);

@@ -47,7 +47,7 @@ public static class ProductStepAside
     /// <summary>
     /// The order of this list is the recognition order reported in Installed.
     /// </summary>
-    public static readonly SourcePlugin PortalSelector = new("sample.valheim.portalselector", "PortalSelector");
+    public static readonly SourcePlugin PortalSelector = new(Conversion.PortalSelectorImport.SourceGuid, Conversion.PortalSelectorImport.SourceName);
     public static readonly SourcePlugin PotalMap = new("com.mapmaker.potalmap", "PotalMap");
     // The renamed spelling reuses the PotalMap source's name.
     public static readonly SourcePlugin PotalMapRenamed = new("com.mapmaker.portalmap", "PotalMap");
@@ -55,7 +55,7 @@ public static class ProductStepAside
     /// Each GUID is compared with exact case. A differently cased or extended GUID is not
     /// recognised.
     /// </summary>
-    public static readonly SourcePlugin Wayfare = new("com.Wayfare", "Wayfare");
+    public static readonly SourcePlugin Wayfare = new(Conversion.WayfareImport.SourceGuid, Conversion.WayfareImport.SourceName);
 
     public static IReadOnlyList<SourcePlugin> Sources { get; } = Array.AsReadOnly(new[] { PortalSelector, PotalMap, PotalMapRenamed, Wayfare });
 

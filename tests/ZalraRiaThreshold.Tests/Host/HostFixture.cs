@@ -14,9 +14,14 @@ public abstract class HostTest : IDisposable
     protected string ConfigFile => Path.Combine(ConfigFolder, "com.cyribex.threshold.cfg");
 
     protected HostSession Start(bool headless = false, bool crucibleReady = true)
+        => Start(new HostOptions { Headless = headless, CrucibleReady = crucibleReady });
+
+    /// <summary>Starts with the given start options, in this test's settings folder.</summary>
+    protected HostSession Start(HostOptions options)
     {
         session?.Dispose();
-        session = new HostSession(new HostOptions { ConfigFolder = ConfigFolder, Headless = headless, CrucibleReady = crucibleReady });
+        options.ConfigFolder = ConfigFolder;
+        session = new HostSession(options);
         return session;
     }
 
