@@ -7,20 +7,15 @@ namespace ZalraRia.Cyribex.Crucible
     public sealed class CyribexLog
     {
         private readonly ManualLogSource source;
-        private readonly string product;
 
-        private CyribexLog(ManualLogSource source, string product)
-        {
-            this.source = source;
-            this.product = product;
-        }
+        private CyribexLog(ManualLogSource source) => this.source = source;
 
-        public static CyribexLog For(ManualLogSource source, string product) => new CyribexLog(source, product);
+        public static CyribexLog For(ManualLogSource source, string product) => new CyribexLog(source);
 
         public void Info(string text) => source.LogInfo(text);
         public void Warning(string text) => source.LogWarning(text);
         public void Error(string text) => source.LogError(text);
-        public void Verbose(string text) => source.LogDebug(product + ": " + text);
+        public void Verbose(string text) => source.LogDebug(text);
         public void Debug(string text) => source.LogDebug(text);
     }
 }

@@ -128,7 +128,7 @@ public class SeaGateJumpTests : HostTest
 
         string said = Run("click Far", "wait 1", "destroy #5", "wait 10", "show");
 
-        Assert.Contains("message: No destination chosen: the ship sails on.", said);
+        Assert.Contains("message: The ship did not come through: you are set ashore at the gate.", said);
         Assert.Contains("player at 200 0 0", said);
     }
 
