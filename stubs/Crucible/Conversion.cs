@@ -25,18 +25,7 @@ namespace ZalraRia.Cyribex.Crucible
         private readonly Dictionary<string, ConversionRegistration> registered =
             new Dictionary<string, ConversionRegistration>(StringComparer.Ordinal);
 
-        internal IDisposable Add(ConversionRegistration registration)
-        {
-            if (registered.ContainsKey(registration.Id))
-                throw new InvalidOperationException(registration.Id + " is already registered.");
-            registered.Add(registration.Id, registration);
-            return new Disposal(() =>
-            {
-                ConversionRegistration current;
-                if (registered.TryGetValue(registration.Id, out current) && ReferenceEquals(current, registration))
-                    registered.Remove(registration.Id);
-            });
-        }
+        internal IDisposable Add(ConversionRegistration registration) => Disposal.Keep(registered, registration.Id, registration);
 
         internal ConversionRegistration Find(string id)
         {

@@ -13,5 +13,18 @@ namespace ZalraRia.Cyribex.Crucible
             dispose?.Invoke();
             dispose = null;
         }
+
+        /// <summary>Keeps the value under its id, until the handle withdraws that same value.</summary>
+        public static IDisposable Keep<T>(System.Collections.Generic.Dictionary<string, T> kept, string id, T value) where T : class
+        {
+            if (kept.ContainsKey(id))
+                throw new InvalidOperationException(id + " is already registered.");
+            kept.Add(id, value);
+            return new Disposal(() =>
+            {
+                if (kept.TryGetValue(id, out T current) && ReferenceEquals(current, value))
+                    kept.Remove(id);
+            });
+        }
     }
 }

@@ -27,16 +27,8 @@ namespace ZalraRia.Cyribex.Crucible
                 throw new InvalidOperationException("An active product registration is required.");
             if (descriptor == null || codec == null || handler == null)
                 throw new ArgumentNullException(descriptor == null ? nameof(descriptor) : codec == null ? nameof(codec) : nameof(handler));
-            if (operations.ContainsKey(descriptor.Id))
-                throw new InvalidOperationException(descriptor.Id + " is already registered.");
-            Registered entry = new Registered(product, codec, (context, request) => handler(context, (TRequest)request));
-            operations.Add(descriptor.Id, entry);
-            return new Disposal(() =>
-            {
-                Registered current;
-                if (operations.TryGetValue(descriptor.Id, out current) && ReferenceEquals(current, entry))
-                    operations.Remove(descriptor.Id);
-            });
+            return Disposal.Keep(operations, descriptor.Id,
+                new Registered(product, codec, (context, request) => handler(context, (TRequest)request)));
         }
 
         internal Registered Find(string id)
