@@ -572,6 +572,8 @@ public static class ThresholdPickerWindow
         // Home acts only when the view offers a home action for this line; the line's IsHome
         // decides clear versus save.
         if (target == null || view.HomeActionKey(selected) == null) return;
+        // With the map pane shown, its home toggle saves or clears, and its OnHomeChanged rebuilds.
+        if (pane != null) { pane.ToggleHomeAt(view.Lines[selected].Pin); return; }
         if (view.Lines[selected].IsHome) ThresholdHomeHub.Clear();
         else ThresholdHomeHub.Save(target);
         Rebuild();

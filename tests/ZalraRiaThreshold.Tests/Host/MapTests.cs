@@ -154,4 +154,14 @@ public class MapTests : HostTest
 
         Assert.DoesNotContain("map pane", Run("set Use Game Map = true", "walk home", "show"));
     }
+
+    [Fact]
+    public void OnThePlainMapPaneTheHomeButtonTogglesTheHubThroughThePane()
+    {
+        Built("set Use Game Map = false", "build portal_wood -60 10", "walk #4", "click Make this portal a hub", "type Central",
+            "click OK", "click CloseX", "walk home", "point Central");
+
+        Assert.Contains("pane pin \"Central (home)\" gold", Run("click Set as home", "show"));
+        Assert.Contains("pane pin \"Central\"", Run("click Clear home", "show"));
+    }
 }
