@@ -155,6 +155,7 @@ public sealed partial class HostSession
             .Any(w => name.ToLowerInvariant().Contains(w));
         drop.m_itemData.m_dropPrefab = item;
         ObjectDB.instance.m_items.Add(item);
+        global::Localization.instance.AddWord("item_" + name.ToLowerInvariant(), name);
         return item;
     }
 

@@ -167,7 +167,7 @@ public class TravelTests : HostTest
     public void FuelIsSpentPerTripAndTooLittleRefusesIt()
     {
         Built("set Fuel Enabled = true", "set Fuel Amount = 2", "give GreydwarfEye 1", "walk home");
-        Refused("Not enough fuel: 2 $item_greydwarfeye needed.");
+        Refused("Not enough fuel: 2 GreydwarfEye needed.");
 
         Run("give GreydwarfEye 2", "click far", "wait 10");
 
