@@ -52,8 +52,23 @@ public sealed class SeaGatePillar : MonoBehaviour, Hoverable, Interactable, Text
         ? Enumerable.Empty<ZDO>()
         : ZDOMan.instance.m_objectsByID.Values.Where(z => z.IsValid() && z.GetPrefab() == PrefabHash).ToList();
 
+    /// <summary>
+    /// The pillars in the sectors around a point that hold everything within <paramref name="reach"/>
+    /// meters of it: what a per-frame look needs, without walking every ZDO of the world.
+    /// </summary>
+    public static IEnumerable<ZDO> Near(Vector3 at, float reach)
+    {
+        var found = new List<ZDO>();
+        ZDOMan.instance?.FindSectorObjects(ZoneSystem.GetZone(at),
+            new SimulationDistance((int)Math.Ceiling(reach / ZoneSystem.c_ZoneSize), 0, false), found);
+        return found.Where(z => z.IsValid() && z.GetPrefab() == PrefabHash);
+    }
+
+    /// <summary>The anchor of a paired gate: one ZDO per gate.</summary>
+    public static bool IsAnchor(ZDO zdo) => zdo.GetLong(GateKey, 0L) != 0L && zdo.GetBool(AnchorKey);
+
     /// <summary>The anchors of the paired gates: one ZDO per gate.</summary>
-    public static IEnumerable<ZDO> Anchors() => All().Where(z => z.GetLong(GateKey, 0L) != 0L && z.GetBool(AnchorKey));
+    public static IEnumerable<ZDO> Anchors() => All().Where(IsAnchor);
 
     public static ZDO Anchor(long gate) => gate == 0L ? null : Anchors().FirstOrDefault(z => z.GetLong(GateKey, 0L) == gate);
 
@@ -61,7 +76,7 @@ public sealed class SeaGatePillar : MonoBehaviour, Hoverable, Interactable, Text
     public static ZDO Candidate(Vector3 at, ZDO self)
     {
         float reach = SeaGateConfig.MaxGateWidth.Value * 2f;
-        return All().Where(z => z != self && z.GetLong(GateKey, 0L) == 0L)
+        return Near(at, reach).Where(z => z != self && z.GetLong(GateKey, 0L) == 0L)
             .Select(z => (Zdo: z, Width: GateGeometry.Flat(z.GetPosition(), at)))
             .Where(c => c.Width <= reach).OrderBy(c => c.Width).Select(c => c.Zdo).FirstOrDefault();
     }

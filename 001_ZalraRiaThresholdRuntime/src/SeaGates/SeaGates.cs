@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using UnityEngine;
+using ZalraRia.Threshold.Config;
 
 namespace ZalraRia.Threshold.Runtime.SeaGates;
 
@@ -13,6 +14,7 @@ public static class SeaGates
 
     private static GameObject prefab;
     private static string pricedWith;
+    private static bool placedOn;
 
     /// <summary>
     /// Applies the folder's patch classes and the hooks of the pillar, the ships and the crew.
@@ -48,10 +50,15 @@ public static class SeaGates
 
     private static readonly Dictionary<Ship, Vector3> sailed = new();
 
-    /// <summary>Every frame: the pillar follows the setting, the calls are registered.</summary>
+    /// <summary>
+    /// Every frame: the calls are registered, and the pillar follows the setting and its recipe
+    /// (a new scene or item list gets it through their Awake hooks).
+    /// </summary>
     public static void Tick()
     {
-        Sync();
+        bool on = SeaGateConfig.On;
+        if (on != placedOn || on && SeaGateConfig.PillarRecipe.Value != pricedWith)
+            Sync();
         SeaGateIndex.EnsureRegistered();
         SeaGateGrant.EnsureRegistered();
         CrewJump.EnsureRegistered();
@@ -77,7 +84,9 @@ public static class SeaGates
                 ShipJump.Settle(zdo);
             else if (state is JumpState.None or JumpState.Settled && sailed.TryGetValue(ship, out Vector3 before) && before != now)
             {
-                ZDO gate = SeaGatePillar.Anchors().FirstOrDefault(a => SeaGatePillar.Geometry(a).Crossed(before, now));
+                // A gate's anchor stands no farther from its line than the widest gate allowed.
+                ZDO gate = SeaGatePillar.Near(now, (float)ThresholdSettings.SeaGates.MaxGateWidth.Maximum)
+                    .Where(SeaGatePillar.IsAnchor).FirstOrDefault(a => SeaGatePillar.Geometry(a).Crossed(before, now));
                 if (gate != null)
                     Stop(zdo, gate.GetLong(SeaGatePillar.GateKey, 0L));
             }
@@ -137,6 +146,7 @@ public static class SeaGates
 
     private static void Place(bool on)
     {
+        placedOn = on;
         List<GameObject> scene = ZNetScene.instance != null ? ZNetScene.instance.m_prefabs : null;
         List<GameObject> hammer = Hammer();
         if (!on)
