@@ -19,7 +19,7 @@ public readonly struct GateGeometry
     public Vector3 Center => (Anchor + Partner) * 0.5f;
 
     /// <summary>The flat distance between the pillars.</summary>
-    public float Width => Flat(Anchor, Partner);
+    public float Width => ThresholdSeaGatePicker.Flat(Anchor, Partner);
 
     /// <summary>How far the pillars stand above or below each other.</summary>
     public float Rise => Math.Abs(Partner.y - Anchor.y);
@@ -64,11 +64,5 @@ public readonly struct GateGeometry
     {
         Vector3 dir = Out(side);
         return Quaternion.Euler(0f, MathF.Atan2(dir.x, dir.z) * Mathf.Rad2Deg, 0f);
-    }
-
-    public static float Flat(Vector3 a, Vector3 b)
-    {
-        float x = b.x - a.x, z = b.z - a.z;
-        return MathF.Sqrt(x * x + z * z);
     }
 }

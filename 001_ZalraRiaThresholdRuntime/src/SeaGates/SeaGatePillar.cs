@@ -77,7 +77,7 @@ public sealed class SeaGatePillar : MonoBehaviour, Hoverable, Interactable, Text
     {
         float reach = SeaGateConfig.MaxGateWidth.Value * 2f;
         return Near(at, reach).Where(z => z != self && z.GetLong(GateKey, 0L) == 0L)
-            .Select(z => (Zdo: z, Width: GateGeometry.Flat(z.GetPosition(), at)))
+            .Select(z => (Zdo: z, Width: ThresholdSeaGatePicker.Flat(z.GetPosition(), at)))
             .Where(c => c.Width <= reach).OrderBy(c => c.Width).Select(c => c.Zdo).FirstOrDefault();
     }
 

@@ -321,7 +321,7 @@ namespace ZalraRia.Threshold.Runtime.SeaGates
         /// <summary>
         /// Height is ignored, so only the map distance counts.
         /// </summary>
-        private static float Flat(Vector3 a, Vector3 b)
+        internal static float Flat(Vector3 a, Vector3 b)
         {
             a.y = 0f;
             b.y = 0f;
