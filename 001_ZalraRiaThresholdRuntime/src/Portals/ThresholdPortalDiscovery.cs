@@ -11,6 +11,7 @@ namespace ZalraRia.Threshold.Runtime.Portals
     public static class ThresholdPortalDiscovery
     {
         private static readonly List<int> found = new List<int>();
+        private static List<int> widened;
         private static ZNetScene scannedScene;
         private static ZDOMan sortedFrom;
         private static int sortedCount = -1;
@@ -32,6 +33,7 @@ namespace ZalraRia.Threshold.Runtime.Portals
         {
             enabled = false;
             found.Clear();
+            widened = null;
             scannedScene = null;
             sortedFrom = null;
             sortedCount = -1;
@@ -54,6 +56,7 @@ namespace ZalraRia.Threshold.Runtime.Portals
                     .Where(p => p != null && p.GetComponentInChildren<TeleportWorld>() != null)
                     .Select(p => p.name.GetStableHashCode()));
                 scannedScene = scene;
+                widened = null;
                 sortedFrom = null;
             }
             if (zdos == sortedFrom && zdos.m_objectsByID.Count == sortedCount)
@@ -68,8 +71,9 @@ namespace ZalraRia.Threshold.Runtime.Portals
 
         private static void Widen(ref List<int> __result)
         {
-            if (enabled && found.Except(__result).Any())
-                __result = __result.Union(found).ToList();
+            // Built once per scan: the getter runs for every object the world creates.
+            if (enabled)
+                __result = widened ??= __result.Union(found).ToList();
         }
     }
 }
