@@ -16,23 +16,15 @@ namespace ZalraRia.Cyribex.Crucible
     internal sealed class ConfigBindings
     {
         private readonly Dictionary<ConfigEntryBase, ConfigScope> scopes = new Dictionary<ConfigEntryBase, ConfigScope>();
-        private readonly HashSet<ConfigEntryBase> hidden = new HashSet<ConfigEntryBase>();
         private readonly Dictionary<ConfigEntryBase, object> synchronised = new Dictionary<ConfigEntryBase, object>();
 
-        internal void Add(ConfigEntryBase entry, ConfigScope scope, bool isHidden)
-        {
-            scopes[entry] = scope;
-            if (isHidden)
-                hidden.Add(entry);
-        }
+        internal void Add(ConfigEntryBase entry, ConfigScope scope) => scopes[entry] = scope;
 
         internal ConfigScope ScopeOf(ConfigEntryBase entry)
         {
             ConfigScope scope;
             return scopes.TryGetValue(entry, out scope) ? scope : ConfigScope.Local;
         }
-
-        internal bool IsHidden(ConfigEntryBase entry) => hidden.Contains(entry);
 
         /// <summary>The entries bound through the framework in one file.</summary>
         internal IEnumerable<ConfigEntryBase> Of(ConfigFile file) => scopes.Keys.Where(e => e.ConfigFile == file);
@@ -52,7 +44,7 @@ namespace ZalraRia.Cyribex.Crucible
         {
             ConfigEntry<int> stored = file.Bind("Crucible", "Schema", 0,
                 new ConfigDescription("Configuration schema; managed by Crucible, do not edit."));
-            Plugin.Services.Bindings.Add(stored, ConfigScope.Local, true);
+            Plugin.Services.Bindings.Add(stored, ConfigScope.Local);
             while (stored.Value < schema)
             {
                 MigrationStep step = steps.FirstOrDefault(s => s.From == stored.Value);
@@ -66,7 +58,7 @@ namespace ZalraRia.Cyribex.Crucible
 
         public static ConfigEntry<T> Bind<T>(ConfigFile file, string section, string key, T defaultValue,
             ConfigDescription description, ConfigScope scope)
-            => Bound(file.Bind(section, key, defaultValue, description), scope, false);
+            => Bound(file.Bind(section, key, defaultValue, description), scope);
 
         public static ConfigEntry<T> Bind<T>(ConfigFile file, string section, string key, T defaultValue,
             string description, ConfigScope scope, AcceptableValueBase acceptable)
@@ -77,14 +69,14 @@ namespace ZalraRia.Cyribex.Crucible
             string description, AcceptableValueBase acceptable)
             => Bind(file, section, key, safe, description, ConfigScope.Cheat, acceptable);
 
-        /// <summary>An entry kept in the file but shown in no settings screen.</summary>
+        /// <summary>An entry kept in the file but shown in no settings screen (this stand-in has none).</summary>
         public static ConfigEntry<T> BindHidden<T>(ConfigFile file, string section, string key, T defaultValue,
             string description, ConfigScope scope, AcceptableValueBase acceptable = null)
-            => Bound(file.Bind(section, key, defaultValue, new ConfigDescription(description, acceptable)), scope, true);
+            => Bound(file.Bind(section, key, defaultValue, new ConfigDescription(description, acceptable)), scope);
 
-        private static ConfigEntry<T> Bound<T>(ConfigEntry<T> entry, ConfigScope scope, bool hidden)
+        private static ConfigEntry<T> Bound<T>(ConfigEntry<T> entry, ConfigScope scope)
         {
-            Plugin.Services.Bindings.Add(entry, scope, hidden);
+            Plugin.Services.Bindings.Add(entry, scope);
             return entry;
         }
 

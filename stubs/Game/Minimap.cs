@@ -206,13 +206,4 @@ public class Minimap : MonoBehaviour
         long owner = Player.m_localPlayer != null ? Player.m_localPlayer.GetPlayerID() : 0L;
         m_namePin = AddPin(ScreenToWorldPoint(ZInput.pointerPosition), m_selectedType, "", true, false, owner);
     }
-
-    // The typed name of the new pin was confirmed.
-    public void OnPinTextEntered(string text)
-    {
-        if (m_namePin == null)
-            return;
-        m_namePin.m_name = text ?? "";
-        m_namePin = null;
-    }
 }
