@@ -136,8 +136,7 @@ public sealed partial class HostSession : IDisposable
         ShowMap();
         if (Player != null)
         {
-            Vector3 at = Player.transform.position;
-            Console.WriteLine(FormattableString.Invariant($"player at {at.x:0.#} {at.y:0.#} {at.z:0.#}"));
+            Console.WriteLine("player at " + Spot(Player.transform.position));
             ShowAround();
         }
     }

@@ -95,8 +95,7 @@ public sealed partial class HostSession
             Player.GetInventory().AddItem(item, amount);
         else
             Player.GetInventory().RemoveItem(item.GetComponent<ItemDrop>().m_itemData.m_shared.m_name, -amount);
-        Console.WriteLine("inventory: " + string.Join(", ", Player.GetInventory().GetAllItems()
-            .GroupBy(i => i.m_shared.m_name).Select(g => g.Key + " " + g.Sum(i => i.m_stack))));
+        Console.WriteLine("inventory: " + Contents(Player.GetInventory()));
     }
 
     // As a settings manager would: the value is set on the bound entry, which saves the file.
@@ -127,8 +126,8 @@ public sealed partial class HostSession
     {
         if (args.Length == 0)
             throw new ArgumentException("a portal is needed");
-        GameObject found = args[0].StartsWith("#") && int.TryParse(args[0].Substring(1), out int n) && n >= 1 && n <= built.Count
-            ? built[n - 1]
+        GameObject found = args[0].StartsWith("#")
+            ? Built(args)
             : built.FirstOrDefault(b => b != null && b.GetComponent<TeleportWorld>()?.GetText() == args[0]);
         TeleportWorld portal = found != null ? found.GetComponent<TeleportWorld>() : null;
         if (portal == null)
