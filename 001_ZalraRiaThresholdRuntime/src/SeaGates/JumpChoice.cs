@@ -44,6 +44,8 @@ public static class JumpChoice
         zdo.Set(SeaGateFields.StateKey, (int)JumpState.Frozen);
         zdo.Set(SeaGateFields.JumpKey, jump);
         zdo.Set(SeaGateFields.DestKey, gateId);
+        // How long the frozen ship waits for a crew member to reach the gate before it goes without them.
+        zdo.Set(SeaGateFields.ShieldKey, SeaGateFields.After(SeaGateConfig.CrewWaitSeconds.Value));
         GateGeometry line = SeaGatePillar.Geometry(dest);
         SeaGateGrant.Send(jump, new JumpGrant(source, gateId, line.Anchor, line.Partner,
             dest.GetInt(SeaGatePillar.SidesKey, 0), 0f));

@@ -13,7 +13,7 @@ public static class SeaGateFields
     /// <summary>The granted jump's id and the gate it goes to.</summary>
     public static readonly int JumpKey = (ThresholdCore.ZdoPrefix + "seagate.jump").GetStableHashCode();
     public static readonly int DestKey = (ThresholdCore.ZdoPrefix + "seagate.dest").GetStableHashCode();
-    /// <summary>Until when, on the shared clock, the ship takes no damage.</summary>
+    /// <summary>Until when, on the shared clock, the ship takes no damage; while frozen or moved, until when it waits for its crew.</summary>
     public static readonly int ShieldKey = (ThresholdCore.ZdoPrefix + "seagate.shield").GetStableHashCode();
 
     public static JumpState GetState(ZDO zdo) => zdo == null ? JumpState.None : (JumpState)zdo.GetInt(StateKey, 0);

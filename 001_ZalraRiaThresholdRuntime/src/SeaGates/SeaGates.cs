@@ -68,7 +68,8 @@ public static class SeaGates
 
     /// <summary>
     /// On each ship's owner: a ship that moved between a gate's pillars stops there and waits for
-    /// the helmsman's choice; a ship the jump moved settles if its crew never came aboard.
+    /// the helmsman's choice; a ship the jump moved settles if its crew never came aboard, and a
+    /// frozen one no crew member reached within Crew Wait Seconds goes without them.
     /// </summary>
     private static void Sail()
     {
@@ -80,8 +81,11 @@ public static class SeaGates
             ZDO zdo = view.GetZDO();
             Vector3 now = ship.transform.position;
             JumpState state = SeaGateFields.GetState(zdo);
-            if (state == JumpState.Moved && zdo.GetLong(SeaGateFields.ShieldKey, 0L) <= SeaGateFields.Now)
-                ShipJump.Settle(zdo);
+            if (state is JumpState.Frozen or JumpState.Moved && zdo.GetLong(SeaGateFields.ShieldKey, 0L) <= SeaGateFields.Now)
+            {
+                if (state == JumpState.Moved || ShipJump.Move(ship, zdo))
+                    ShipJump.Settle(zdo);
+            }
             else if (state is JumpState.None or JumpState.Settled && sailed.TryGetValue(ship, out Vector3 before) && before != now)
             {
                 // A gate's anchor stands no farther from its line than the widest gate allowed.
@@ -90,7 +94,7 @@ public static class SeaGates
                 if (gate != null)
                     Stop(zdo, gate.GetLong(SeaGatePillar.GateKey, 0L));
             }
-            sailed[ship] = now;
+            sailed[ship] = ship.transform.position;
         }
     }
 

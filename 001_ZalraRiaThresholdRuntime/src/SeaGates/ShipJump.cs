@@ -10,7 +10,7 @@ public static class ShipJump
     /// A crew member reached the destination: the ship's owner moves the frozen ship into the
     /// gate, facing out over water. Reported again once the crew stands aboard, it settles the
     /// ship and starts its shield (<see cref="SeaGates.Tick"/> does so after Crew Wait Seconds
-    /// if nobody does).
+    /// if nobody does, and moves and settles a frozen ship no crew member reached in that time).
     /// </summary>
     public static void OnLanded(Ship ship, long sender, int jumpId, long playerId)
     {
@@ -28,12 +28,22 @@ public static class ShipJump
             Settle(zdo);
             return;
         }
+        if (!Move(ship, zdo))
+            return;
+        // How long the moved ship waits for its crew before it settles anyway.
+        zdo.Set(SeaGateFields.ShieldKey, SeaGateFields.After(SeaGateConfig.CrewWaitSeconds.Value));
+        SeaGateLog.LogInfo("jump " + jumpId + " landed at gate " + zdo.GetLong(SeaGateFields.DestKey, 0L));
+    }
+
+    /// <summary>Moves the frozen ship into its destination gate; false when the gate is gone and the ship is released.</summary>
+    internal static bool Move(Ship ship, ZDO zdo)
+    {
         ZDO dest = SeaGatePillar.Anchor(zdo.GetLong(SeaGateFields.DestKey, 0L));
         // The gate went while the crew travelled: the ship stays where it stopped, free again.
         if (dest == null)
         {
             JumpChoice.Release(zdo);
-            return;
+            return false;
         }
         GateGeometry line = SeaGatePillar.Geometry(dest);
         int side = Side(dest.GetInt(SeaGatePillar.SidesKey, 0));
@@ -44,9 +54,7 @@ public static class ShipJump
         zdo.SetPosition(at);
         zdo.SetRotation(facing);
         zdo.Set(SeaGateFields.StateKey, (int)JumpState.Moved);
-        // How long the moved ship waits for its crew before it settles anyway.
-        zdo.Set(SeaGateFields.ShieldKey, SeaGateFields.After(SeaGateConfig.CrewWaitSeconds.Value));
-        SeaGateLog.LogInfo("jump " + jumpId + " landed at gate " + zdo.GetLong(SeaGateFields.DestKey, 0L));
+        return true;
     }
 
     /// <summary>The side a ship leaves a gate by: +1 when it has water, else -1.</summary>

@@ -122,6 +122,17 @@ public class SeaGateJumpTests : HostTest
     }
 
     [Fact]
+    public void AShipNoCrewMemberReachesInCrewWaitSecondsGoesWithoutThem()
+    {
+        Stopped(true, "set Sea Gates.Crew Wait Seconds = 1.5");
+
+        string said = Run("click Far", "wait 10", "sail 190 6", "wait 6", "ram 10");
+
+        Assert.Contains("ship at 190 6", said);
+        Assert.Contains("ship health 90", said);
+    }
+
+    [Fact]
     public void CrewWhoseShipIsGoneMidJumpIsSetAshore()
     {
         Stopped();
