@@ -43,6 +43,7 @@ public static class ShipJump
         if (dest == null)
         {
             JumpChoice.Release(zdo);
+            zdo.Set(SeaGateFields.ShieldKey, 0L);
             return false;
         }
         GateGeometry line = SeaGatePillar.Geometry(dest);
