@@ -539,6 +539,7 @@ public static class ThresholdPickerWindow
         // A header line or out-of-range line yields no destination, so selected falls to -1 and
         // favourite is disabled.
         selected = destination != null ? line : -1;
+        pane?.SelectPortal(destination?.Id ?? default, centre); // no destination: no pin marked
         if (favourite != null) favourite.interactable = destination != null;
         var homeKey = view.HomeActionKey(selected);
         if (home != null)

@@ -58,11 +58,23 @@ namespace ZalraRia.Cyribex.Crucible.UI
             return field;
         }
 
-        /// <summary>Takes the keyboard: while focused, the player is typing.</summary>
+        /// <summary>Takes the keyboard: the player types into it until Enter or Escape, or until it is hidden.</summary>
         public void Focus()
         {
             if (EventSystem.current != null)
                 EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+
+        private void OnUpdateSelected()
+        {
+            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.Escape))
+                EventSystem.current.SetSelectedGameObject(null);
+        }
+
+        private void OnDisable()
+        {
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                EventSystem.current.SetSelectedGameObject(null);
         }
 
         public void Destroy() => Destroy(gameObject);

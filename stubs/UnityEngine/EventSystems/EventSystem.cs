@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's EventSystem (UnityEngine.EventSystems): only the members this plug-in calls.
-// The first one enabled becomes current, as in Unity; it keeps the selected object.
+// The first one enabled becomes current, as in Unity; it keeps the selected object and, each frame,
+// sends it OnUpdateSelected, as its input module does.
 namespace UnityEngine.EventSystems;
 
 public class EventSystem : MonoBehaviour
@@ -9,6 +10,12 @@ public class EventSystem : MonoBehaviour
     public GameObject currentSelectedGameObject { get; private set; }
 
     public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+    private void Update()
+    {
+        if (currentSelectedGameObject != null)
+            currentSelectedGameObject.SendMessage("OnUpdateSelected");
+    }
 
     private void OnEnable() => current ??= this;
 

@@ -129,6 +129,16 @@ public class MapTests : HostTest
     }
 
     [Fact]
+    public void EscapeOrClosingThePickerEndsTypingInTheSearch()
+    {
+        Built("walk home", "pad X", "type fa", "key Escape", "pad down", "pad Y", "wait 1");
+        Assert.Contains("player at 100 1 11", Run("show"));
+
+        Run("walk home", "pad X", "click CloseX", "walk home", "pad down");
+        Assert.Contains("focus: [far  100 m]", Run("show"));
+    }
+
+    [Fact]
     public void HoverOnAHubRowSelectsItForTheHomeButton()
     {
         Built("build portal_wood -60 10", "walk #4", "click Make this portal a hub", "type Central", "click OK", "click CloseX",
@@ -153,6 +163,12 @@ public class MapTests : HostTest
         Assert.Contains("player at 3000 1 -1999", Run("pinclick south", "wait 5", "show"));
 
         Assert.DoesNotContain("map pane", Run("set Use Game Map = true", "walk home", "show"));
+    }
+
+    [Fact]
+    public void OnThePlainMapPaneTheChosenRowMarksItsPin()
+    {
+        Assert.Contains("pane pin \"far\" grey (selected)", Built("set Use Game Map = false", "walk home", "point far", "show"));
     }
 
     [Fact]
