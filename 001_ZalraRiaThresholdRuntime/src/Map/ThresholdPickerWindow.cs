@@ -60,10 +60,9 @@ public static class ThresholdPickerWindow
             // once even when Destroy calls Close after a normal close.
             if (!IsOpen) return;
             IsOpen = false;
-            // IsOpen is cleared before the null check so a panel destroyed by the game's own map
-            // rebuild still counts as closed.
-            if (Panel == null) return;
-            Panel.gameObject.SetActive(false);
+            // A panel destroyed by the game's own map rebuild still counts as closed and still
+            // ends the session.
+            if (Panel != null) Panel.gameObject.SetActive(false);
             // The map is dropped to small only if it is still large, so closing never overrides a
             // mode the player already chose.
             if (Minimap.instance != null && Minimap.instance.m_mode == Minimap.MapMode.Large)

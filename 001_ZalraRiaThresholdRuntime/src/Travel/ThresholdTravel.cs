@@ -351,8 +351,9 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // With no local player the viewer id is 0.
             var viewer = new AccessViewer(player != null ? player.GetPlayerID() : 0L,
                 ZNet.instance != null && ZNet.instance.LocalPlayerIsAdminOrHost());
-            var zdo = Source != null ? SourceZdo(Source) : null;
-            // The link flag comes from the current Source's ZDO, not from the portal argument.
+            // The link flag comes from the given portal's own ZDO: on a walk-in it is not yet the
+            // Source.
+            var zdo = ZDOMan.instance != null ? ZDOMan.instance.GetZDO(new ZDOID(portal.Id.User, portal.Id.Id)) : null;
             return new RouteFacts(action, ThresholdModules.PortalRoutingActive(), portal,
                 zdo != null && zdo.GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal) != ZDOID.None,
                 settings.Get(ThresholdSettings.Hubs.ReturnToHub), destination, ThresholdPortals.Current,
