@@ -21,7 +21,9 @@ public static class PortalEditCodec
     private static string Cut(string? text, int max)
     {
         var safe = text ?? string.Empty;
-        return safe.Length <= max ? safe : safe.Substring(0, max);
+        // A cut through a surrogate pair drops its first half too, which the strict encoder would
+        // refuse alone.
+        return safe.Length <= max ? safe : safe.Substring(0, char.IsHighSurrogate(safe[max - 1]) ? max - 1 : max);
     }
 
     /// <remarks>

@@ -110,7 +110,7 @@ namespace ZalraRia.Threshold.Map
         /// <summary>Pixels right of the panel's left edge.</summary>
         public float X { get; }
 
-        /// <summary>Pixels below the panel's top edge, which is how the canvas measures height.</summary>
+        /// <summary>Pixels above the panel's bottom edge, which is how the canvas measures height.</summary>
         public float Y { get; }
 
         /// <inheritdoc />
