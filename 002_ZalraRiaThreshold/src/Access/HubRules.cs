@@ -81,7 +81,7 @@ public static class HubRules
         // The cut comes after trimming, and its tail is trimmed again, so a 40-character name
         // becomes its first 32 characters minus any trailing spaces; a cut through a surrogate
         // pair drops its first half too.
-        return s.Length <= MaxNameLength ? s : s.Substring(0, char.IsHighSurrogate(s[MaxNameLength - 1]) ? MaxNameLength - 1 : MaxNameLength).TrimEnd();
+        return PortalEditCodec.Cut(s, MaxNameLength).TrimEnd();
     }
 
     /// <summary>

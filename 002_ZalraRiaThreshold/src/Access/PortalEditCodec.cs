@@ -18,7 +18,7 @@ public static class PortalEditCodec
 
     private static readonly UTF8Encoding Utf8 = new(encoderShouldEmitUTF8Identifier: false, throwOnInvalidBytes: true);
 
-    private static string Cut(string? text, int max)
+    internal static string Cut(string? text, int max)
     {
         var safe = text ?? string.Empty;
         // A cut through a surrogate pair drops its first half too, which the strict encoder would
