@@ -192,10 +192,10 @@ namespace ZalraRia.Threshold.Map
         /// </remarks>
         public static void LayoutInto(IReadOnlyList<PinPoint> points, float gap, bool enabled, List<PinPoint> positions, List<LabelSide> sides)
         {
-            static int Root(int gz)
+            static int Root(int node)
             {
-                while (parents[gz] != gz) gz = parents[gz] = parents[parents[gz]];
-                return gz;
+                while (parents[node] != node) node = parents[node] = parents[parents[node]];
+                return node;
             }
             if (points == null) throw new ArgumentNullException(nameof(points));
             if (positions == null) throw new ArgumentNullException(nameof(positions));

@@ -132,24 +132,24 @@ public static class PortalListVersion
         }
 
         // The count goes in first, so lists that differ only by trailing portals hash differently.
-        ListHash visible = ListHash.Start(portals.Count);
+        ListHash hash = ListHash.Start(portals.Count);
         foreach (PortalEntry portal in portals)
         {
-            visible.Add(portal.Id.User);
-            visible.Add(portal.Id.Id);
-            Add(ref visible, portal.Prefab);
-            Add(ref visible, portal.Tag);
-            visible.Add(portal.Position);
-            visible.Add((int)portal.Mode);
-            visible.Add(portal.Owner);
-            Add(ref visible, portal.HubName);
-            visible.Add(portal.AllowsAllItems ? 1 : 0);
+            hash.Add(portal.Id.User);
+            hash.Add(portal.Id.Id);
+            Add(ref hash, portal.Prefab);
+            Add(ref hash, portal.Tag);
+            hash.Add(portal.Position);
+            hash.Add((int)portal.Mode);
+            hash.Add(portal.Owner);
+            Add(ref hash, portal.HubName);
+            hash.Add(portal.AllowsAllItems ? 1 : 0);
             // The field order here should follow every field WriteEntry sends, or a changed portal
             // can keep the same version.
-            visible.Add(portal.Yaw);
+            hash.Add(portal.Yaw);
         }
 
-        return visible.Value;
+        return hash.Value;
     }
 
     private static void Add(ref ListHash hash, string text)

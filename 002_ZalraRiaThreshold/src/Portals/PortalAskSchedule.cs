@@ -13,30 +13,30 @@ namespace ZalraRia.Threshold.Portals
         /// Negative infinity makes the first check due even without a request.
         /// </summary>
         private double last = double.NegativeInfinity;
-        private bool now = true;
+        private bool requested = true;
 
         /// <summary>A report was asked for, so answer on the next check.</summary>
         public void Request()
         {
-            now = true;
+            requested = true;
         }
 
         public bool Due(double time, bool open)
         {
             // A pending request wins regardless of time.
-            return now || time >= last + (open ? OpenSeconds : IdleSeconds);
+            return requested || time >= last + (open ? OpenSeconds : IdleSeconds);
         }
 
         public void Sent(double time)
         {
-            now = false;
+            requested = false;
             last = time;
         }
 
         /// <summary>Forget the last report, so the next check reports at once.</summary>
         public void Reset()
         {
-            now = true;
+            requested = true;
             last = double.NegativeInfinity;
         }
     }
