@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZalraRia.Threshold.Localization;
 using ZalraRia.Threshold.Map;
 using ZalraRia.Threshold.Portals;
 
@@ -168,14 +169,14 @@ namespace ZalraRia.Threshold.Picker
             if (line < 0 || line >= Lines.Count) return null;
             // Headers reach this check with Pin -1 and get null here.
             if (Plan.HomeCandidateAt(Lines[line].Pin) == null) return null;
-            return Lines[line].IsHome ? "picker_clear_home" : "picker_set_home";
+            return Lines[line].IsHome ? ThresholdTextKeys.PickerClearHome : ThresholdTextKeys.PickerSetHome;
         }
 
         /// <summary>The text key a source-hub action is shown under, or null for none.</summary>
         public static string? TextKey(SourceHubAction action) => action switch
         {
-            SourceHubAction.ClearHub => "picker_clear_hub",
-            SourceHubAction.SetHub => "picker_set_hub",
+            SourceHubAction.ClearHub => ThresholdTextKeys.PickerClearHub,
+            SourceHubAction.SetHub => ThresholdTextKeys.PickerSetHub,
             _ => null,
         };
     }

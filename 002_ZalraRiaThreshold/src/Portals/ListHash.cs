@@ -35,7 +35,7 @@ namespace ZalraRia.Threshold.Portals
         /// <summary>
         /// Floats are widened first, so equal floats always give equal parts.
         /// </summary>
-        public void Add(float part) => Add(BitConverter.DoubleToInt64Bits((double)part));
+        public void Add(float part) => Add(BitConverter.DoubleToInt64Bits(part));
 
         public void Add(float x, float y, float z)
         {

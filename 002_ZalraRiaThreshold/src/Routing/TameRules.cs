@@ -63,7 +63,7 @@ namespace ZalraRia.Threshold.Routing
             int across = Math.Min(PerArc, Math.Max(1, count) - depth * PerArc);
             int order = Math.Max(0, index) % PerArc;
             // A row of one sits straight ahead.
-            float offset = across <= 1 ? 0f : -HalfArc + (float)(2 * HalfArc) * order / (across - 1);
+            float offset = across <= 1 ? 0f : -HalfArc + 2 * HalfArc * order / (across - 1);
             double angle = (yaw + offset) * Math.PI / 180d;
             float reach = Spacing * (depth + 1);
             return new MapPoint((float)(anchor.X + Math.Sin(angle) * reach), anchor.Y, (float)(anchor.Z + Math.Cos(angle) * reach));
@@ -71,7 +71,7 @@ namespace ZalraRia.Threshold.Routing
 
         public static float ProbeHeight(MapPoint traveller)
         {
-            return traveller.Y + 2f;
+            return traveller.Y + MaxStepUp;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace ZalraRia.Threshold.Routing
         /// </summary>
         public static MapPoint Settle(MapPoint spot, MapPoint traveller, float? floor)
         {
-            return floor is float level && !float.IsNaN(level) && !float.IsInfinity(level) && level <= traveller.Y + 2f && level >= traveller.Y - 4f
+            return floor is float level && !float.IsNaN(level) && !float.IsInfinity(level) && level <= traveller.Y + MaxStepUp && level >= traveller.Y - MaxStepDown
                 ? new MapPoint(spot.X, level, spot.Z)
                 : traveller;
         }

@@ -122,8 +122,8 @@ namespace ZalraRia.Threshold.Routing
                 case TravelRefusal.SamePortal: return ThresholdTextKeys.Refusal(RouteRefusal.SamePortal);
                 case TravelRefusal.WorldBlocked: return "$msg_blocked";
                 case TravelRefusal.BossBlocked: return "$msg_blockedbyboss";
-                case TravelRefusal.Carry: return "carry_blocked";
-                case TravelRefusal.Fuel: return "fuel_not_enough";
+                case TravelRefusal.Carry: return ThresholdTextKeys.CarryBlocked;
+                case TravelRefusal.Fuel: return ThresholdTextKeys.FuelNotEnough;
                 default: return "";
             }
         }
