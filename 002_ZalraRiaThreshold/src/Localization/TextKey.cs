@@ -11,7 +11,7 @@ namespace ZalraRia.Threshold.Localization
             Arguments = arguments;
         }
 
-        /// <summary>The key as it appears in main.lang.json.</summary>
+        /// <summary>The key as it appears in the language files.</summary>
         public string Key { get; }
 
         /// <summary>How many numbered placeholders the translation carries, zero when it has none.</summary>

@@ -23,11 +23,11 @@ namespace ZalraRia.Threshold.Map
         private readonly List<PinPoint> points = new();
         private MapView view;
         private bool spread;
-        private bool has;
+        private bool hasLayout;
 
         /// <summary>
         /// True when the last layout was computed from exactly these inputs, which is the only time
-        /// <see cref="PinWidgetListener"/> may hand the remembered layout back instead of recomputing.
+        /// the map pins may hand the remembered layout back instead of recomputing.
         /// </summary>
         /// <remarks>
         /// <para>
@@ -40,7 +40,7 @@ namespace ZalraRia.Threshold.Map
         {
             // Nothing matches before the first Remember. Views are compared with ==, so a view
             // with a NaN field never matches and is always recomputed.
-            if (!has || this.spread != spread || points == null || this.points.Count != points.Count || !SameView(this.view, view))
+            if (!hasLayout || this.spread != spread || points == null || this.points.Count != points.Count || !SameView(this.view, view))
                 return false;
             for (int i = 0; i < points.Count; i++)
                 if (!this.points[i].Equals(points[i])) return false;
@@ -57,7 +57,7 @@ namespace ZalraRia.Threshold.Map
             // Copied element by element, so the caller may refill its own list without changing
             // what is remembered.
             for (int i = 0; i < points.Count; i++) this.points.Add(points[i]);
-            has = true;
+            hasLayout = true;
         }
 
         /// <summary>

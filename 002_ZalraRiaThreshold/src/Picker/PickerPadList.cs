@@ -3,22 +3,12 @@ using System.Collections.Generic;
 namespace ZalraRia.Threshold.Picker
 {
     /// <summary>
-    /// What the travel upgrade pads look like, in a form the picker can compare from one frame to the
-    /// next.
+    /// The states of the picker's controls a gamepad moves through, in a form the picker can compare
+    /// from one frame to the next.
     /// </summary>
     /// <remarks>
-    /// <para>
-    /// The three states are exactly what the render derives from a pad, and they are the axis the
-    /// picker ranks on (see <see cref="PickerRank"/>). Nothing else about a pad is ever read: not
-    /// which kinds it takes, not its distance, not which ring it is. Two pads can share a state and
-    /// differ in every other way, so keying on coordinates alone is not enough and this state is not
-    /// optional.
-    /// </para>
-    /// <para>
-    /// The invalidation delta agreed with the reviewer: "re-order when a state changes OR when the pad
-    /// list changes". One type carries both conditions so the two sites that read the value cannot
-    /// disagree about the shape.
-    /// </para>
+    /// The pad list is rebuilt when a state changes or when the list of controls changes. One type
+    /// carries both conditions so the sites that read the value cannot disagree about the shape.
     /// </remarks>
     public static class PickerPadList
     {

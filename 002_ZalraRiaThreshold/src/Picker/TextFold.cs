@@ -9,16 +9,11 @@ namespace ZalraRia.Threshold.Picker
     /// </summary>
     /// <remarks>
     /// <para>
-    /// One definition instead of one per call site. The picker's filter, the map pins' hover filter
-    /// and the named-destination editor's existing-named list once all carried their own copy, and
-    /// three copies that only agree when nobody edits one of them is the duplicated rule project
-    /// doctrine names.
+    /// One definition for the picker's search filter and its name order, so the two fold alike.
     /// </para>
     /// <para>
-    /// Separate to <see cref="PortalTag"/>. Display normalisation (NFKC, controls mapped to space,
-    /// lengths counted in graphemes) keeps an accent, while a search key folds the accent away,
-    /// because a player searching "cafe" should find "Café" and the name on an owned mark is never
-    /// this string, only a term you can type to find it.
+    /// The label shown keeps an accent, while a search key folds the accent away, because a player
+    /// searching "cafe" should find "Café"; the folded text is never shown.
     /// </para>
     /// </remarks>
     public static class TextFold
