@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ZalraRia.Threshold.Config;
 using ZalraRia.Threshold.Portals;
@@ -69,12 +70,12 @@ public static class PortalEdits
                 if (plan.Refusal != HubRefusal.None)
                 {
                     return new EditOutcome(Map(plan.Refusal),
-                        plan.Refusal == HubRefusal.LimitReached ? Config.ThresholdSettings.Hubs.MaxHubs.Normalize(facts.MaxHubs) : 0,
+                        plan.Refusal == HubRefusal.LimitReached ? ThresholdSettings.Hubs.MaxHubs.Normalize(facts.MaxHubs) : 0,
                         none);
                 }
 
                 // Setting a hub demotes every hub standing on a key the plan clears.
-                var writes = new System.Collections.Generic.List<PortalWrite>
+                var writes = new List<PortalWrite>
                 {
                     new PortalWrite(target.Id, null, null, name),
                 };

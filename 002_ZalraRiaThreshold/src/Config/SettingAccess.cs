@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ZalraRia.Threshold.Config;
 
@@ -99,16 +100,16 @@ public static class ThresholdDefaultsMigration
     public const int Schema = 1;
 
     /// <summary>Old text -> new text.</summary>
-    public static readonly System.Collections.Generic.IReadOnlyList<System.Collections.Generic.KeyValuePair<Config.ThresholdSetting<string>, string>>
+    public static readonly IReadOnlyList<KeyValuePair<ThresholdSetting<string>, string>>
         Changes = new[]
         {
-            new System.Collections.Generic.KeyValuePair<Config.ThresholdSetting<string>, string>(
-                Config.ThresholdSettings.Map.PortalPinsKey, "P")
+            new KeyValuePair<ThresholdSetting<string>, string>(
+                ThresholdSettings.Map.PortalPinsKey, "P")
         };
 
     /// <summary>The corrected text for one setting and its stored text, or null to
     /// leave it alone.</summary>
-    public static string Migrate(Config.ThresholdSetting<string> setting, string stored)
+    public static string Migrate(ThresholdSetting<string> setting, string stored)
     {
         // The setting is matched by reference, not by id, so only the catalogue's own instance
         // migrates.

@@ -143,7 +143,7 @@ public static class ThresholdSettings
         public static readonly ThresholdSetting<string> FuelItem = ThresholdSetting.Text(
             Section, "Fuel Item", "GreydwarfEye", SettingScope.ServerAuthoritative,
             "Item prefab name consumed per trip.",
-            ((string v) => SettingText.ItemName(v, "GreydwarfEye")));
+            v => SettingText.ItemName(v, "GreydwarfEye"));
         public static readonly ThresholdSetting<int> FuelAmount = ThresholdSetting.Integer(
             Section, "Fuel Amount", 1, 1, 50, SettingScope.ServerAuthoritative,
             "Items consumed per trip.");
@@ -212,7 +212,7 @@ public static class ThresholdSettings
         public static readonly ThresholdSetting<string> PillarRecipe = ThresholdSetting.Text(
             Section, "Pillar Recipe", "Stone:10,FineWood:5,GreydwarfEye:5,SurtlingCore:1", SettingScope.ServerAuthoritative,
             "What one pillar costs, as Item:Amount pairs.",
-            ((string v) => SettingText.Recipe(v, "Stone:10,FineWood:5,GreydwarfEye:5,SurtlingCore:1")));
+            v => SettingText.Recipe(v, "Stone:10,FineWood:5,GreydwarfEye:5,SurtlingCore:1"));
         /// <summary>
         /// Min and Max Gate Width are clamped separately to 2 to 50, so nothing here stops Min from
         /// exceeding Max.
@@ -268,7 +268,7 @@ public static class ThresholdSettings
     }
 
     /// <summary>Every setting, each declared exactly once.</summary>
-    public static IReadOnlyList<ThresholdSetting> All { get; } = System.Array.AsReadOnly(new ThresholdSetting[]
+    public static IReadOnlyList<ThresholdSetting> All { get; } = Array.AsReadOnly(new ThresholdSetting[]
     {
         General.Enabled, General.TeleportMode, General.OreTransport, General.PortalPrefabs,
         General.ListUntaggedPortals, General.OnlyExploredPortals, General.LockedPlayerSettings,

@@ -262,21 +262,21 @@ namespace ZalraRia.Threshold.Map
 
                 // The chord between neighbours has to be at least the gap, so the ring grows with the
                 // count instead of letting a fixed radius pinch them together.
-                double radius = gap / (2.0 * System.Math.Sin(System.Math.PI / n));
+                double radius = gap / (2.0 * Math.Sin(Math.PI / n));
 
                 // The first member sits at a quarter turn and the rest follow at equal steps.
                 for (int k = 0; k < n; k++)
                 {
                     // k = 0 gives theta = pi/2, so dx 0 and dy 1. Later members step around by
                     // 2pi/n.
-                    double theta = System.Math.PI / 2 - 2.0 * System.Math.PI * k / n;
-                    double dx = System.Math.Cos(theta);
-                    double dy = System.Math.Sin(theta);
+                    double theta = Math.PI / 2 - 2.0 * Math.PI * k / n;
+                    double dx = Math.Cos(theta);
+                    double dy = Math.Sin(theta);
                     positions[members[k]] = new PinPoint((float)(cx + radius * dx), (float)(cy + radius * dy));
 
                     // Which side carries the label is fixed by the angle: mostly vertical offsets put
                     // it above or below, mostly horizontal ones to the side.
-                    sides[members[k]] = System.Math.Abs(dy) >= System.Math.Abs(dx) - 1e-6
+                    sides[members[k]] = Math.Abs(dy) >= Math.Abs(dx) - 1e-6
                         ? dy > 0 ? LabelSide.Above : LabelSide.Below
                         : dx > 0 ? LabelSide.Right : LabelSide.Left;
                 }
