@@ -86,7 +86,7 @@ namespace ZalraRia.Threshold.Map
     /// Every marker the map is asked to draw, and what each of them refers to.
     /// <para>
     /// Indexes are ours. The engine's are its own list indexes, and the two agree only while this
-    /// port's pins are the last ones added, which the tests hold.
+    /// plug-in's pins are the last ones added, which the tests hold.
     /// </para>
     /// </summary>
     public sealed class MapPinPlan
@@ -112,7 +112,7 @@ namespace ZalraRia.Threshold.Map
         /// </summary>
         public int DestinationCount { get; }
 
-        /// <summary>The port's marker for where the player is standing, or -1 outside a portal.</summary>
+        /// <summary>The marker for where the player is standing, or -1 outside a portal.</summary>
         public int HereIndex { get; }
 
         /// <summary>The player's own marker, which is always the last pin.</summary>

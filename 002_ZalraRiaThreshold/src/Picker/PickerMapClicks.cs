@@ -44,10 +44,10 @@ namespace ZalraRia.Threshold.Picker
         /// </summary>
         public const float DoubleClickSeconds = 0.3f;
 
-        /// <summary>The native map left-click handler this port extends.</summary>
+        /// <summary>The native map left-click handler the plug-in extends.</summary>
         public const string LeftClick = "OnMapLeftClick";
 
-        /// <summary>The native map right-click handler this port extends.</summary>
+        /// <summary>The native map right-click handler the plug-in extends.</summary>
         public const string RightClick = "OnMapRightClick";
 
         /// <summary>The native double-click handler.</summary>
@@ -56,7 +56,7 @@ namespace ZalraRia.Threshold.Picker
         /// <summary>The native remove-pin handler.</summary>
         public const string RemovePinUnderPointer = "RemovePinUnderPointer";
 
-        /// <summary>The map handlers this port patches.</summary>
+        /// <summary>The map handlers the plug-in patches.</summary>
         public static readonly string[] PatchedHandlers =
         {
             LeftClick, RightClick, DoubleClick, RemovePinUnderPointer,
