@@ -14,7 +14,7 @@ using UnityEngine;
 namespace ZalraRia.Threshold.Runtime.Travel
 {
     /// <summary>
-    /// Routes portal walk-ins through <see cref="RouteTable"/>: an Atlas route opens the destination
+    /// Routes portal walk-ins through <see cref="RouteTable"/>: an OpenPicker route opens the destination
     /// window, everything else defers to the game. The chosen trip is carried out here.
     /// </summary>
     public static class ThresholdTravel
@@ -25,9 +25,9 @@ namespace ZalraRia.Threshold.Runtime.Travel
         /// <summary>
         /// Stable hashes name the ZDO fields, so they must match whatever writes them.
         /// </summary>
-        private static readonly int ModeHash = "threshold.mode".GetStableHashCode();
-        private static readonly int OwnerHash = "threshold.owner".GetStableHashCode();
-        private static readonly int HubHash = "threshold.hub".GetStableHashCode();
+        private static readonly int ModeHash = PortalFields.ModeKey.GetStableHashCode();
+        private static readonly int OwnerHash = PortalFields.OwnerKey.GetStableHashCode();
+        private static readonly int HubHash = PortalFields.HubKey.GetStableHashCode();
 
         private static readonly DeferredOpen<TeleportWorld> walkIn = new();
         private static bool vanillaJump;
@@ -62,9 +62,9 @@ namespace ZalraRia.Threshold.Runtime.Travel
 
             // One postfix serves both target checks, so a routed portal looks linked even without
             // a game link.
-            var lies = new HarmonyMethod(typeof(ThresholdTravel), nameof(LooksOpen));
-            harmony.Patch(AccessTools.Method(typeof(TeleportWorld), "HaveTarget"), postfix: lies);
-            harmony.Patch(AccessTools.Method(typeof(TeleportWorld), "TargetFound"), postfix: lies);
+            var looksOpen = new HarmonyMethod(typeof(ThresholdTravel), nameof(LooksOpen));
+            harmony.Patch(AccessTools.Method(typeof(TeleportWorld), "HaveTarget"), postfix: looksOpen);
+            harmony.Patch(AccessTools.Method(typeof(TeleportWorld), "TargetFound"), postfix: looksOpen);
             ThresholdArrival.Patch(harmony);
             ThresholdCarts.Patch(harmony);
         }
@@ -172,7 +172,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             __result = ThresholdModules.Mode != TeleportMode.TargetTeleport || (EntryOf(__instance)?.IsTagged == true);
         }
 
-        /// <summary>Called when the picker or the Atlas closes, whatever the outcome.</summary>
+        /// <summary>Called when the destination window closes, whatever the outcome.</summary>
         public static void EndSession()
         {
             Source = null;
@@ -227,13 +227,13 @@ namespace ZalraRia.Threshold.Runtime.Travel
             if (sourceEntry == null || !PortalModeRules.CanEnter(ThresholdModules.Mode, sourceEntry)) return false;
 
             var inventory = player.GetInventory();
-            var global = ZoneSystem.instance;
+            var zoneSystem = ZoneSystem.instance;
             //world restrictions are read at departure, not when the window opened
-            var harvest = global != null && global.GetGlobalKey(GlobalKeys.NoPortals);
-            var ending = global != null && TravelRules.BossBlocked(
-                global.GetGlobalKey(GlobalKeys.NoBossPortals),
+            var noPortals = zoneSystem != null && zoneSystem.GetGlobalKey(GlobalKeys.NoPortals);
+            var bossBlocked = zoneSystem != null && TravelRules.BossBlocked(
+                zoneSystem.GetGlobalKey(GlobalKeys.NoBossPortals),
                 RandEventSystem.instance != null && RandEventSystem.instance.GetBossEvent() != null,
-                global.GetGlobalKey(GlobalKeys.activeBosses, out var activeBosses) ? activeBosses : 0f);
+                zoneSystem.GetGlobalKey(GlobalKeys.activeBosses, out var activeBosses) ? activeBosses : 0f);
             var ignore = settings.IgnoreTeleportRestrictions;
             var fuelOn = settings.Get(ThresholdSettings.Fuel.FuelEnabled);
             var fuelPrefab = settings.Get(ThresholdSettings.Fuel.FuelItem);
@@ -242,7 +242,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // 0.
             var fuelAvailable = fuelOn && fuelName.Length > 0 ? inventory.CountItems(fuelName) : 0;
 
-            var plan = TravelRules.Decide(new TravelFacts(route, harvest, ending, !inventory.IsTeleportable(true),
+            var plan = TravelRules.Decide(new TravelFacts(route, noPortals, bossBlocked, !inventory.IsTeleportable(true),
                 Teleportable(inventory, settings), source.m_allowAllItems, ignore, fuelOn,
                 settings.Get(ThresholdSettings.Fuel.FuelAmount), fuelAvailable,
                 settings.Get(ThresholdSettings.General.OreTransport)));
@@ -253,7 +253,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 return false;
             }
             var destination = plan.Target;
-            //the destination may have changed since the board was read
+            //the destination may have changed since the list was read
             if (ThresholdModules.Mode == TeleportMode.TargetTeleport && !destination.IsTagged) return false;
 
             // The exit sits at the destination's position and yaw, offset by the source portal's
@@ -275,7 +275,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
             var pets = ThresholdTames.Choose(player, settings);
 
             // When the game refuses the teleport, no fuel is taken and no tames or cart follow.
-            if (!player.TeleportTo(new Vector3((float)exit.X, (float)exit.Y, (float)exit.Z),
+            if (!player.TeleportTo(new Vector3(exit.X, exit.Y, exit.Z),
                     Quaternion.Euler(0f, destination.Yaw, 0f), true))
                 return false;
 
@@ -311,14 +311,14 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 return vanilla;
             // Each blocked item is named by its drop prefab when it has one, otherwise by its
             // shared name. Distinct is applied only for the log.
-            var flags = inventory.GetAllItems().Where(i => i != null && !i.m_shared.m_teleportable).Select(i =>
+            var restricted = inventory.GetAllItems().Where(i => i != null && !i.m_shared.m_teleportable).Select(i =>
                 i.m_dropPrefab != null ? i.m_dropPrefab.name : i.m_shared.m_name).ToList();
             var listed = settings.Get(ThresholdSettings.Cheats.ListedItems);
-            var allowed = CarryRules.Teleportable(false, flags,
+            var allowed = CarryRules.Teleportable(false, restricted,
                 true, listed);
             Plugin.Log?.Debug("Threshold listed items: " + (allowed
-                ? $"carry allowed for {string.Join(", ", flags.Distinct())}"
-                : $"still blocked by {string.Join(", ", CarryRules.Unlisted(flags, listed))}"));
+                ? $"carry allowed for {string.Join(", ", restricted.Distinct())}"
+                : $"still blocked by {string.Join(", ", CarryRules.Unlisted(restricted, listed))}"));
             return allowed;
         }
 
@@ -365,16 +365,16 @@ namespace ZalraRia.Threshold.Runtime.Travel
             var zdo = SourceZdo(portal);
             if (zdo == null) return null;
             var position = zdo.GetPosition();
-            var map = new MapPoint(position.x, position.y, position.z);
+            var point = new MapPoint(position.x, position.y, position.z);
             // A non-finite position yields no entry, and walk-ins on that portal then go to the
             // game.
-            if (!map.IsFinite) return null;
+            if (!point.IsFinite) return null;
 
             var prefab = Utils.GetPrefabName(portal.gameObject);
             //stable world-id identity
             var id = new PortalId(zdo.m_uid.UserID, zdo.m_uid.ID);
             return new PortalEntry(id, string.IsNullOrEmpty(prefab) ? "portal" : prefab,
-                zdo.GetString(ZDOVars.s_tag, ""), map, PortalFields.Mode(zdo.GetInt(ModeHash, -1)),
+                zdo.GetString(ZDOVars.s_tag, ""), point, PortalFields.Mode(zdo.GetInt(ModeHash, PortalFields.NoMode)),
                 zdo.GetLong(OwnerHash), zdo.GetString(HubHash, ""), portal.m_allowAllItems,
                 zdo.GetRotation().eulerAngles.y);
         }
