@@ -14,9 +14,9 @@ namespace ZalraRia.Threshold.Runtime.Portals
     /// </summary>
     public static class ThresholdPortals
     {
-        private static readonly int ModeHash = StringExtensionMethods.GetStableHashCode("threshold.mode");
-        private static readonly int OwnerHash = StringExtensionMethods.GetStableHashCode("threshold.owner");
-        private static readonly int HubHash = StringExtensionMethods.GetStableHashCode("threshold.hub");
+        private static readonly int ModeHash = PortalFields.ModeKey.GetStableHashCode();
+        private static readonly int OwnerHash = PortalFields.OwnerKey.GetStableHashCode();
+        private static readonly int HubHash = PortalFields.HubKey.GetStableHashCode();
 
         public const string OperationId = "cyribex.threshold.portals";
         private static readonly PortalListAssembly assembly = new PortalListAssembly();
@@ -188,34 +188,34 @@ namespace ZalraRia.Threshold.Runtime.Portals
             local = entries;
             localVersion = version;
             // Pages are split by the given size limit so each reply stays within one message.
-            localPages = PortalListPager.Split(entries, 57344);
+            localPages = PortalListPager.Split(entries, PortalListCodec.PageBudget);
         }
 
         private static List<PortalEntry> ReadLocal(ZDOMan zdos)
         {
             var entries = new List<PortalEntry>();
-            foreach (var it in zdos.GetPortalList())
+            foreach (var zdo in zdos.GetPortalList())
             {
                 // Prefab(hash) returns null when the prefab has no TeleportWorld, so such objects
                 // are skipped as well.
-                if (it == null || !it.IsValid() || !ThresholdPortalDiscovery.IsPortalPrefab(it.GetPrefab()))
+                if (zdo == null || !zdo.IsValid() || !ThresholdPortalDiscovery.IsPortalPrefab(zdo.GetPrefab()))
                     continue;
-                var kind = Prefab(it.GetPrefab());
+                var kind = Prefab(zdo.GetPrefab());
                 if (kind == null)
                     continue;
-                var at = it.GetPosition();
+                var at = zdo.GetPosition();
                 var position = new MapPoint(at.x, at.y, at.z);
                 // A non-finite position would break map placement, so the portal is left out.
                 if (!position.IsFinite)
                     continue;
                 entries.Add(new PortalEntry(
-                    new PortalId(it.m_uid.UserID, it.m_uid.ID),
+                    new PortalId(zdo.m_uid.UserID, zdo.m_uid.ID),
                     kind.Value.Prefab,
-                    it.GetString(ZDOVars.s_tag, ""),
+                    zdo.GetString(ZDOVars.s_tag, ""),
                     position,
-                    PortalFields.Mode(it.GetInt(ModeHash, -1)),
-                    it.GetLong(OwnerHash, 0L), it.GetString(HubHash, ""), kind.Value.AllowAll,
-                    it.GetRotation().eulerAngles.y));
+                    PortalFields.Mode(zdo.GetInt(ModeHash, PortalFields.NoMode)),
+                    zdo.GetLong(OwnerHash, 0L), zdo.GetString(HubHash, ""), kind.Value.AllowAll,
+                    zdo.GetRotation().eulerAngles.y));
             }
             return entries;
         }
@@ -228,9 +228,9 @@ namespace ZalraRia.Threshold.Runtime.Portals
             if (prefab == null)
                 return null;
             (string, bool)? value = null;
-            var module = prefab.GetComponentInChildren<TeleportWorld>();
-            if (module != null)
-                value = (prefab.name, module.m_allowAllItems);
+            var portal = prefab.GetComponentInChildren<TeleportWorld>();
+            if (portal != null)
+                value = (prefab.name, portal.m_allowAllItems);
             prefabs[hash] = value;
             return value;
         }
