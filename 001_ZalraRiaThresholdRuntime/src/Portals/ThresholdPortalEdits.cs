@@ -45,13 +45,13 @@ public static class ThresholdPortalEdits
     private const string FieldsRpc = "threshold.SetFields";
 
     // The portal's own fields: access mode, owner and hub name.
-    private static readonly int ModeHash = StringExtensionMethods.GetStableHashCode("threshold.mode");
+    private static readonly int ModeHash = PortalFields.ModeKey.GetStableHashCode();
     /// <summary>
     /// These strings are hashed into field keys stored in the world. Changing one means stored
     /// values are no longer found.
     /// </summary>
-    private static readonly int OwnerHash = StringExtensionMethods.GetStableHashCode("threshold.owner");
-    private static readonly int HubHash = StringExtensionMethods.GetStableHashCode("threshold.hub");
+    private static readonly int OwnerHash = PortalFields.OwnerKey.GetStableHashCode();
+    private static readonly int HubHash = PortalFields.HubKey.GetStableHashCode();
 
     /// <summary>
     ///     Raised by <see cref="Tick"/> once an edit's answer has been drained.
@@ -161,9 +161,9 @@ public static class ThresholdPortalEdits
                 return;
             }
 
-            // Whether defaults apply is decided from that flag and the stored mode. The -1
+            // Whether defaults apply is decided from that flag and the stored mode. The NoMode
             // fallback stands for a mode that was never written.
-            if (!PortalPlacement.Applies(__state, view.GetZDO().GetInt(ModeHash, -1)))
+            if (!PortalPlacement.Applies(__state, view.GetZDO().GetInt(ModeHash, PortalFields.NoMode)))
             {
                 return;
             }
@@ -228,7 +228,7 @@ public static class ThresholdPortalEdits
         {
             // This falls back to the game's own text box when there is no registration or the
             // dialog could not be shown. Input there is limited to 32 characters.
-            TextInput.instance.RequestText(receiver, title, 32);
+            TextInput.instance.RequestText(receiver, title, HubRules.MaxNameLength);
         }
     }
 
@@ -510,7 +510,7 @@ public static class ThresholdPortalEdits
         try
         {
             ThresholdConfig? config = Plugin.Settings;
-            if (hold || config is not { } || human is not Player player || player != Player.m_localPlayer ||
+            if (hold || config is null || human is not Player player || player != Player.m_localPlayer ||
                 !ThresholdModules.PortalRoutingActive())
             {
                 return true;
