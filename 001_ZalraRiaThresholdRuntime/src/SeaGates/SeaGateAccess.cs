@@ -82,19 +82,19 @@ public static class GateAccess
     /// Stable hashes keep the same keys across processes and sessions. Renaming either string
     /// orphans the values already stored on existing gates.
     /// </summary>
-    private static readonly int ModeHash = "threshold.mode".GetStableHashCode();
-    private static readonly int OwnerHash = "threshold.owner".GetStableHashCode();
+    private static readonly int ModeHash = PortalFields.ModeKey.GetStableHashCode();
+    private static readonly int OwnerHash = PortalFields.OwnerKey.GetStableHashCode();
 
     /// <summary>The master switch. Read live so the Configuration Manager applies without a reload.</summary>
     private static bool ModesOn => Plugin.Settings == null
         || Plugin.Settings.Get(ThresholdSettings.Access.AccessModesEnabled);
 
     /// <summary>
-    /// -1 marks a ZDO that never had a mode written. PortalFields.Mode decides how that maps.
+    /// NoMode marks a ZDO that never had a mode written. PortalFields.Mode decides how that maps.
     /// </summary>
     public static AccessMode GetMode(ZDO? zdo) => zdo == null
         ? default
-        : PortalFields.Mode(zdo.GetInt(ModeHash, -1));
+        : PortalFields.Mode(zdo.GetInt(ModeHash, PortalFields.NoMode));
 
     public static long GetOwner(ZDO? zdo) => zdo == null ? 0L : zdo.GetLong(OwnerHash, 0L);
 
@@ -143,10 +143,10 @@ public static class GateAccess
         if (zone.GetGlobalKey(GlobalKeys.NoPortals))
             return true;
         // Stays 0 when the activeBosses key is absent.
-        float erupted = 0f;
+        float activeBosses = 0f;
         if (TravelRules.BossBlocked(zone.GetGlobalKey(GlobalKeys.NoBossPortals),
             RandEventSystem.instance != null && RandEventSystem.instance.GetBossEvent() != null,
-            zone.GetGlobalKey(GlobalKeys.activeBosses, out erupted) ? erupted : 0f))
+            zone.GetGlobalKey(GlobalKeys.activeBosses, out activeBosses) ? activeBosses : 0f))
         {
             reason = TravelRules.TextKey(TravelRefusal.BossBlocked);
             return true;
