@@ -243,7 +243,7 @@ public static class ThresholdPickerWindow
         for (int index = 0; index < rows.Count; index++)
         {
             var row = rows[index];
-            into.Add(row == null ? 0 : row.interactable ? 2 : 1);
+            into.Add(row == null ? PickerPadList.Missing : row.interactable ? PickerPadList.Ready : PickerPadList.Blocked);
         }
         into.Add(ActionStamp(favourite));
         into.Add(ActionStamp(home));
@@ -254,8 +254,8 @@ public static class ThresholdPickerWindow
 
     private static int ActionStamp(Button button)
     {
-        if (button == null || !button.gameObject.activeSelf) return 0;
-        return button.interactable ? 2 : 1;
+        if (button == null || !button.gameObject.activeSelf) return PickerPadList.Missing;
+        return button.interactable ? PickerPadList.Ready : PickerPadList.Blocked;
     }
 
     /// <summary>Mark the last membership check stale.</summary>
@@ -290,7 +290,7 @@ public static class ThresholdPickerWindow
         content.anchoredPosition = new Vector2(content.anchoredPosition.x, Math.Max(0f, offset));
     }
 
-    // Held mode asks the full picker; anchored mode keeps the crystal-colour list.
+    // Target Teleport opens the dropdown picker; every other mode opens this map panel.
     private static bool OpenMode(TeleportWorld source)
         => ThresholdModules.Mode == TeleportMode.TargetTeleport
             ? ThresholdTargetPicker.Open(source) : Open(source);
@@ -319,7 +319,7 @@ public static class ThresholdPickerWindow
         {
             // A live host whose panel Unity destroyed is torn down first so Build makes a fresh
             // one under the current map.
-            if (window != null && window.Panel == null) Teardown(); // rode a native rebuild; relive below
+            if (window != null && window.Panel == null) Teardown();
             if (window == null) Build();
             if (window == null) return false;
             // With Use Game Map off, the plain map pane stands beside the list in place of the game's map.
@@ -376,8 +376,8 @@ public static class ThresholdPickerWindow
 
     private static void Build()
     {
-        var mini = Minimap.instance;
-        var nativeMap = mini != null ? mini.m_mapImageLarge.rectTransform.parent as RectTransform : null;
+        var minimap = Minimap.instance;
+        var nativeMap = minimap != null ? minimap.m_mapImageLarge.rectTransform.parent as RectTransform : null;
         if (nativeMap == null) return;
         window = new NativeMapHost(nativeMap);
         window.Closed += () => { ThresholdTravel.EndSession(); selected = -1; };
@@ -457,7 +457,7 @@ public static class ThresholdPickerWindow
             settings.Get(ThresholdSettings.Access.AccessModesEnabled), search?.Text ?? "",
             settings.Get(ThresholdSettings.Picker.Sort), Favourites(player),
             settings.Get(ThresholdSettings.General.ListUntaggedPortals),
-            settings.Get(ThresholdSettings.General.OnlyExploredPortals) ? (Func<MapPoint, bool>)ThresholdMapPane.Explored : null,
+            settings.Get(ThresholdSettings.General.OnlyExploredPortals) ? ThresholdMapPane.Explored : null,
             PrefabFilter.Parse(settings.Get(ThresholdSettings.General.PortalPrefabs)), builtStone)),
             source, ThresholdTravel.ReturnHub(), ThresholdHomeHub.Load(),
             settings.Get(ThresholdSettings.Access.AccessModesEnabled), builtStone);
@@ -492,38 +492,38 @@ public static class ThresholdPickerWindow
             else
             {
                 var row = drawn.Row;
-                var right = (row.Label.Length > 0 ? row.Label : untagged);
-                if (row.IsFavourite) right = ThresholdText.Format("picker_favorite_label",
-                    ThresholdText.Text(ThresholdTextKeys.Category(row.Category)), right);
-                if (drawn.IsHome) right = $"{right} ({homeName})";
-                labelText = right + "  " + ThresholdText.Format("picker_distance",
+                var name = row.Label.Length > 0 ? row.Label : untagged;
+                if (row.IsFavourite) name = ThresholdText.Format("picker_favorite_label",
+                    ThresholdText.Text(ThresholdTextKeys.Category(row.Category)), name);
+                if (drawn.IsHome) name = $"{name} ({homeName})";
+                labelText = name + "  " + ThresholdText.Format("picker_distance",
                     Math.Round(row.Distance).ToString("0", CultureInfo.InvariantCulture));
             }
-            var line_ = KitButton.Create(content, "Line_" + index, labelText, () =>
+            var button = KitButton.Create(content, "Line_" + index, labelText, () =>
             {
                 Select(line);
                 TravelSelected();
             }, new Vector2(0f, -index * RowHeight), new Vector2(280f, 32f));
-            if (line_ == null) continue;
-            SetCaption(line_, labelText);
-            KitTooltip.Set(line_.gameObject, labelText, ThresholdText.Text(drawn.Kind == PickerLineKind.Header
+            if (button == null) continue;
+            SetCaption(button, labelText);
+            KitTooltip.Set(button.gameObject, labelText, ThresholdText.Text(drawn.Kind == PickerLineKind.Header
                 ? "picker_category_help" : "picker_destination_help"));
             if (drawn.Kind == PickerLineKind.Header)
             {
-                line_.interactable = false; // group heading, not a destination
+                button.interactable = false; // group heading, not a destination
                 var tinted = MapPinColours.Header(drawn.Category);
-                var tintedLabel = line_.GetComponentInChildren<TMPro.TMP_Text>();
+                var tintedLabel = button.GetComponentInChildren<TMPro.TMP_Text>();
                 if (tinted != null && tintedLabel != null)
                     tintedLabel.color = new Color(tinted.Value.R, tinted.Value.G, tinted.Value.B, tinted.Value.A);
             }
             else
             {
-                line_.gameObject.AddComponent<ThresholdDestinationContext>().Line = index;
-                var label = line_.GetComponentInChildren<TMPro.TMP_Text>();
+                button.gameObject.AddComponent<ThresholdDestinationContext>().Line = index;
+                var label = button.GetComponentInChildren<TMPro.TMP_Text>();
                 var colour = MapPinColours.Tint(view.Plan.Pins[drawn.Pin]);
                 if (label != null) label.color = new Color(colour.R, colour.G, colour.B, colour.A);
             }
-            rows.Add(line_);
+            rows.Add(button);
         }
         // Content height is at least the 340 viewport, so a short list does not let the ScrollRect
         // bounce; 20 lines give 680.
@@ -593,7 +593,7 @@ public static class ThresholdPickerWindow
 
     /// <summary>Read this world's favourites from the player's own data.</summary>
     private static FavouriteSet Favourites(Player player)
-        => FavouriteSet.Parse(player.m_customData.TryGetValue("Threshold.favorites", out var raw) ? raw : null);
+        => FavouriteSet.Parse(player.m_customData.TryGetValue(FavouriteSet.CharacterDataKey, out var raw) ? raw : null);
 
     /// <summary>Make a row current without travelling.</summary>
     public static void Focus(int line) => Select(line);
@@ -614,7 +614,7 @@ public static class ThresholdPickerWindow
         favourites.Toggle(PortalKey.Of(target.Position));
         // Favourites are stored in the player's custom data under one key, so they travel with the
         // character; the toggle keys on the portal's position rather than its label.
-        player.m_customData["Threshold.favorites"] = favourites.Format();
+        player.m_customData[FavouriteSet.CharacterDataKey] = favourites.Format();
         Rebuild();
     }
 
