@@ -125,11 +125,11 @@ namespace ZalraRia.Threshold.Runtime.Map
             explored.Clear();
             foreach (var spec in next.Pins)
             {
-                var icon = spec.Portal != null ? ToMap(minimap, spec.Portal.Position)
+                var point = spec.Portal != null ? ToMap(minimap, spec.Portal.Position)
                                                : PlayerMapPoint(minimap, out _);
                 var label = spec.Kind == MapPinKind.Player
                     ? "" : spec.Label.Length > 0 ? spec.Label : untagged;
-                var pin = new KitMapPin(icon,
+                var pin = new KitMapPin(point,
                     spec.Kind == MapPinKind.Player ? myIcon : portalIcon, label, spec.AlwaysShow);
                 // The pin's own index is compared with the return hub index to tint that one pin.
                 var tint = MapPinColours.ForPin(spec, pins.Count == next.ReturnHubIndex);
@@ -138,7 +138,7 @@ namespace ZalraRia.Threshold.Runtime.Map
                     pin.Label = $"{label} ({ThresholdText.Text("picker_home_hub")})";
                 pins.Add(pin);
                 if (spec.Portal != null)
-                    explored[KitUnity.Vector(icon)] = IsExploredAt(minimap, Position(spec.Portal.Position));
+                    explored[KitUnity.Vector(point)] = IsExploredAt(minimap, Position(spec.Portal.Position));
             }
             view.SetPins(pins);
             view.SetExplored(MapPaneRules.UsesExploredMask(

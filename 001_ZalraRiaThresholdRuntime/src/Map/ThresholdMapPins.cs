@@ -326,7 +326,7 @@ namespace ZalraRia.Threshold.Runtime.Map
       {
          Player player = Player.m_localPlayer;
          bool open = ThresholdPickerWindow.IsOpen;
-         PortalEntry map = open ? ThresholdPickerWindow.HerePortal : null;
+         PortalEntry source = open ? ThresholdPickerWindow.HerePortal : null;
          MapPoint? spot = null;
          if (player != null)
          {
@@ -336,7 +336,7 @@ namespace ZalraRia.Threshold.Runtime.Map
 
          // mx and my stay zero when there is no spot, but the visibility test below is then never
          // reached because the HasValue check comes first.
-         MapPoint? at = PickerMapClicks.HereAt(open, map, spot);
+         MapPoint? at = PickerMapClicks.HereAt(open, source, spot);
          float mx = 0f, my = 0f;
          if (at.HasValue)
          {
@@ -357,13 +357,13 @@ namespace ZalraRia.Threshold.Runtime.Map
          rect.anchoredPosition = new Vector2(gui.X, gui.Y);
 
          // Without a picker portal or a glyph the image is turned off and only the label shows.
-         bool haveMap = map != null && sprite != null;
-         if (hereImage.enabled != haveMap)
+         bool showImage = source != null && sprite != null;
+         if (hereImage.enabled != showImage)
          {
-            hereImage.enabled = haveMap;
+            hereImage.enabled = showImage;
          }
 
-         if (haveMap)
+         if (showImage)
          {
             if (hereImage.sprite != sprite)
             {
@@ -447,11 +447,11 @@ namespace ZalraRia.Threshold.Runtime.Map
             settings.Get(ThresholdSettings.Access.AccessModesEnabled),
             "",
             settings.Get(ThresholdSettings.Picker.Sort),
-            FavouriteSet.Parse(player.m_customData.TryGetValue("Threshold.favorites", out string favourites) ? favourites : null),
+            FavouriteSet.Parse(player.m_customData.TryGetValue(FavouriteSet.CharacterDataKey, out string favourites) ? favourites : null),
             settings.Get(ThresholdSettings.General.ListUntaggedPortals),
 
             // Limits the list to explored portals when the setting asks for it.
-            settings.Get(ThresholdSettings.General.OnlyExploredPortals) ? (Func<MapPoint, bool>)ThresholdMapPane.Explored : null,
+            settings.Get(ThresholdSettings.General.OnlyExploredPortals) ? ThresholdMapPane.Explored : null,
             PrefabFilter.Parse(settings.Get(ThresholdSettings.General.PortalPrefabs)),
             settings.Get(ThresholdSettings.Picker.HighlightStonePortals));
       }

@@ -91,14 +91,14 @@ public static class ThresholdTargetPicker {
     private static float Gap(TeleportWorld source) {
         Player player = Player.m_localPlayer;
         TeleportWorldTrigger trigger = source ? source.GetComponentInChildren<TeleportWorldTrigger>() : null;
-        Collider village = trigger ? trigger.GetComponent<Collider>() : null;
-        return player == null || village == null ? float.NaN :
-            Vector3.Distance(village.ClosestPoint(player.GetCenterPoint()), player.GetCenterPoint());
+        Collider collider = trigger ? trigger.GetComponent<Collider>() : null;
+        return player == null || collider == null ? float.NaN :
+            Vector3.Distance(collider.ClosestPoint(player.GetCenterPoint()), player.GetCenterPoint());
     }
 
     private static string FavouriteData() {
         return Player.m_localPlayer != null && Player.m_localPlayer.m_customData
-            .TryGetValue("Threshold.favorites", out string data) ? data : "";
+            .TryGetValue(FavouriteSet.CharacterDataKey, out string data) ? data : "";
     }
 
     /// <summary>
