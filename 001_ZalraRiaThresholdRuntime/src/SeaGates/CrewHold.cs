@@ -1,5 +1,6 @@
 using HarmonyLib;
 using UnityEngine;
+using ZalraRia.Threshold.Routing;
 using ZalraRia.Threshold.SeaGates;
 
 namespace ZalraRia.Threshold.Runtime.SeaGates;
@@ -105,9 +106,9 @@ public static class CrewHold
         ref float timer = ref Timer(player);
         timer = System.Math.Min(timer + dt, HoldAt);
         // As the game does past 2 s: the player waits at the destination, so its area loads.
-        if (timer > 2f)
+        if (timer > JumpRules.MoveAt)
             player.transform.SetPositionAndRotation(Target(player), TargetRot(player));
-        if (!reported && timer > 2f && ZNetScene.instance != null && ZNetScene.instance.IsAreaReady(Target(player)))
+        if (!reported && timer > JumpRules.MoveAt && ZNetScene.instance != null && ZNetScene.instance.IsAreaReady(Target(player)))
         {
             reported = true;
             Report(player);

@@ -37,7 +37,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
         /// Eight seconds is the value treated as the game's own jump length: at 8 or more the timer
         /// is left to the game and the fast fade is not drawn.
         /// </summary>
-        private static float seconds = 8f;
+        private static float seconds = JumpRules.GameArrival;
 
         /// <summary>True while the running jump is one of ours.</summary>
         private static bool ours;
@@ -120,7 +120,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 // the game and the jump stays unshortened.
                 seconds = settings.Get<bool>(ThresholdSettings.Jumps.QuickPortals)
                     ? JumpRules.Seconds(distance, settings.Get<float>(ThresholdSettings.Jumps.QuickPortalRange), settings.Get<float>(ThresholdSettings.Jumps.QuickPortalSeconds))
-                    : 8f;
+                    : JumpRules.GameArrival;
                 // Read once at the start: an area that loads during the jump does not clear the
                 // screen later.
                 clearScreen = settings.Get<bool>(ThresholdSettings.Jumps.ScreenOnlyWhenLoading)
@@ -188,7 +188,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
                     return true;
                 }
 
-                if (!Distant(__instance) || seconds >= 8f)
+                if (!Distant(__instance) || seconds >= JumpRules.GameArrival)
                 {
                     return true;
                 }
@@ -242,7 +242,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 }
 
                 // The black fade, quicker than the game's own for a shortened jump.
-                if (!clearScreen && seconds < 8f && player.ShowTeleportAnimation())
+                if (!clearScreen && seconds < JumpRules.GameArrival && player.ShowTeleportAnimation())
                 {
                     __instance.m_loadingScreen.gameObject.SetActive(true);
                     // With 0.2 s the screen goes from clear to black in a fifth of the time of a
@@ -282,7 +282,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
         {
             ours = false;
             clearScreen = false;
-            seconds = 8f;
+            seconds = JumpRules.GameArrival;
             // Area-loading state is cleared with the jump state so nothing carries over into
             // another world.
             ThresholdAreaLoading.Reset();
