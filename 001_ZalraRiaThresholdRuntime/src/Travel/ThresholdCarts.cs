@@ -158,9 +158,9 @@ public static class ThresholdCarts
         long mine = ZDOMan.GetSessionID();
         var spawned = ZNetScene.instance != null ? ZNetScene.instance.FindInstance(zdo) : null;
         var cart = spawned != null ? spawned.GetComponent<Vagon>() : null;
-        bool handled = cart != null && cart.m_container != null && cart.m_container.IsInUse();
+        bool inUse = cart != null && cart.m_container != null && cart.m_container.IsInUse();
         // Precedence: (owned by someone else) OR open; an unowned ZDO is taken over below.
-        if (zdo.HasOwner() && zdo.GetOwner() != mine || handled)
+        if (zdo.HasOwner() && zdo.GetOwner() != mine || inUse)
         {
             Plugin.Log?.Debug("Threshold carts: " + pending + " is another player's now or open; left where it is.");
             return;
@@ -169,7 +169,7 @@ public static class ThresholdCarts
         var placed = CartRules.Place(landed, yaw);
         float? floor = ZoneSystem.instance != null && ZoneSystem.instance.FindFloor(
             new UnityEngine.Vector3(placed.X, TameRules.ProbeHeight(landed), placed.Z), out var height)
-            ? height : (float?)null;
+            ? height : null;
         var to = CartRules.Settle(placed, landed, floor);
         var place = new UnityEngine.Vector3(to.X, to.Y, to.Z);
         var turn = UnityEngine.Quaternion.Euler(0f, yaw, 0f);

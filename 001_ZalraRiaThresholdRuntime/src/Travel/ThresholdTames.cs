@@ -168,10 +168,10 @@ namespace ZalraRia.Threshold.Runtime.Travel
 
         private static void Move(MapPoint landed)
         {
-            var zdo = ZDOMan.instance;
+            var zdos = ZDOMan.instance;
             var scene = ZNetScene.instance;
 
-            if (zdo is null || scene == null)
+            if (zdos is null || scene == null)
             {
                 return;
             }
@@ -182,9 +182,9 @@ namespace ZalraRia.Threshold.Runtime.Travel
             // The index and the total go to Place so each tame gets its own spot around the exit.
             for (var i = 0; i < pending.Count; i++)
             {
-                var instance = zdo.GetZDO(pending[i]);
+                var zdo = zdos.GetZDO(pending[i]);
 
-                if (instance is null || !instance.IsValid())
+                if (zdo is null || !zdo.IsValid())
                 {
                     Plugin.Log?.Debug($"Threshold tames: {pending[i]} no longer exists.");
                     continue;
@@ -199,10 +199,10 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 var to = new Vector3(placed.X, placed.Y, placed.Z);
                 // Ownership comes before SetPosition, which expects the local session to own the
                 // ZDO.
-                instance.SetOwner(session);
-                instance.SetPosition(to);
+                zdo.SetOwner(session);
+                zdo.SetPosition(to);
 
-                var view = scene.FindInstance(instance);
+                var view = scene.FindInstance(zdo);
 
                 if (view != null)
                 {
@@ -220,7 +220,7 @@ namespace ZalraRia.Threshold.Runtime.Travel
                 }
 
                 moved++;
-                Plugin.Log?.Debug($"Threshold tames: {instance.m_uid} moved to {to:F1}" + (view != null ? " (loaded)" : " (rebuilt by streaming)")
+                Plugin.Log?.Debug($"Threshold tames: {zdo.m_uid} moved to {to:F1}" + (view != null ? " (loaded)" : " (rebuilt by streaming)")
                     + (floor.HasValue && Mathf.Approximately(placed.Y, floor.Value) ? ", on the floor" : ", at the player (no floor at its spot)"));
             }
 
