@@ -186,7 +186,7 @@ public static class ThresholdAreaLoading
         var sector = ZoneSystem.GetZone(point);
         // In the same sector, a read within 0.1 s of the last one returns the cached answer;
         // moving to a new sector forces a fresh look.
-        if (sector == Zone && Time.time < nextCheck) return settled;
+        if (sector == lastZone && Time.time < nextCheck) return settled;
 
         nextCheck = Time.time + CheckSeconds;
         settled = Look(sector);
@@ -198,15 +198,15 @@ public static class ThresholdAreaLoading
     /// </summary>
     private static readonly SimulationDistance around = new(1, 0, false);
 
-    private static Vector2s Zone;
+    private static Vector2s lastZone;
     /// <summary>
     /// Starts at -1, a count no real read can give, so the first Look always records a baseline and
     /// reports not settled.
     /// </summary>
-    private static int Count = -1;
-    private static long Ids;
-    private static long Revisions;
-    private static float QuietSince;
+    private static int lastCount = -1;
+    private static long lastIds;
+    private static long lastRevisions;
+    private static float quietSince;
     private static float nextCheck;
     private static bool settled;
 
@@ -228,17 +228,17 @@ public static class ThresholdAreaLoading
         found.Clear();
         // Any change restarts the quiet window, so settling needs at least 0.5 s of unchanged
         // reads, which at 0.1 s spacing is about six equal reads.
-        if (sector != Zone || count != Count || ids != Ids || revisions != Revisions)
+        if (sector != lastZone || count != lastCount || ids != lastIds || revisions != lastRevisions)
         {
-            Zone = sector;
-            Count = count;
-            Ids = ids;
-            Revisions = revisions;
-            QuietSince = Time.time;
+            lastZone = sector;
+            lastCount = count;
+            lastIds = ids;
+            lastRevisions = revisions;
+            quietSince = Time.time;
             return false;
         }
 
-        return Time.time - QuietSince >= QuietSeconds;
+        return Time.time - quietSince >= QuietSeconds;
     }
 
     private static void Off(Exception e)
@@ -259,7 +259,7 @@ public static class ThresholdAreaLoading
         patched = false;
         // Restoring -1 makes the first read in the next world a fresh baseline rather than a match
         // against the old world's sector.
-        Count = -1;
+        lastCount = -1;
         settled = false;
         nextCheck = 0;
     }
