@@ -35,10 +35,9 @@ public sealed class Plugin : BaseUnityPlugin
     {
         get
         {
-            PluginInfo info;
             // Looked up through the chainloader, so it is null when this plugin is not loaded or
             // its instance is gone.
-            if (!BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue(Guid, out info))
+            if (!BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue(Guid, out var info))
                 return null;
             return (info.Instance as Plugin)?.registration;
         }

@@ -10,7 +10,7 @@ namespace ZalraRia.Threshold.Runtime
 {
     public sealed class ThresholdConfig
     {
-        private const string Product = "com.cyribex.threshold";
+        private const string Product = Plugin.Guid;
         private readonly ConfigFile file;
         private readonly Dictionary<ThresholdSetting, ConfigEntryBase> entries = new Dictionary<ThresholdSetting, ConfigEntryBase>();
         private ThresholdPlayerLocks locks;
@@ -116,10 +116,9 @@ namespace ZalraRia.Threshold.Runtime
 
         public ConfigEntryBase Entry(ThresholdSetting setting)
         {
-            ConfigEntryBase result;
             // A null setting throws ArgumentNullException. A setting this instance did not bind,
             // including any setting after Shutdown, throws ArgumentException.
-            if (!entries.TryGetValue(setting ?? throw new ArgumentNullException("setting"), out result))
+            if (!entries.TryGetValue(setting ?? throw new ArgumentNullException("setting"), out var result))
                 throw new ArgumentException("Not a Threshold setting.", "setting");
             return result;
         }

@@ -18,7 +18,7 @@ public static class ThresholdModules
         if (!ZalraRia.Cyribex.Crucible.Plugin.Services.StepAside.Declared(Plugin.Guid).Any())
         {
             CyribexStepAside.Declare(
-                Plugin.Guid, "Threshold",
+                Plugin.Guid, Plugin.Name,
                 ProductStepAside.Sources.Select(s => new SourceMod(s.Guid, s.Name)));
         }
         CyribexStepAside.ShouldYield(Plugin.Guid);
@@ -52,9 +52,8 @@ public static class ThresholdModules
     public static bool Active()
     {
         ThresholdConfig cfg = Plugin.Settings;
-        ConfigBlockReason block;
         return Plugin.Ready && cfg != null && !SteppedAside
-            && cfg.Get(ThresholdSettings.General.Enabled) && ProductActive(out block);
+            && cfg.Get(ThresholdSettings.General.Enabled) && ProductActive(out _);
     }
 
     // Let TeleportEverything own listed items and tames. General.Enabled still
@@ -108,10 +107,9 @@ public static class ThresholdModules
             teNoticedSession = session.Generation;
             ThresholdText.Centre(ThresholdText.Text("te_step_aside"), log);
         }
-        ConfigBlockReason reason;
         // Only the two missing-counterpart reasons produce a notice, and only after authority is
         // ready; other block reasons stay silent.
-        if (offNoticedSession != session.Generation && session.AuthorityReady && !ProductActive(out reason)
+        if (offNoticedSession != session.Generation && session.AuthorityReady && !ProductActive(out var reason)
             && (reason == ConfigBlockReason.RequiredClientMissing || reason == ConfigBlockReason.RequiredServerMissing))
         {
             offNoticedSession = session.Generation;

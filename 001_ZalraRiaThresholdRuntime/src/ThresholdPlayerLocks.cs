@@ -16,7 +16,7 @@ namespace ZalraRia.Threshold.Runtime
 // tracked as blocked while they are locked.
 public sealed class ThresholdPlayerLocks : IDisposable
 {
-    private const string Product = "com.cyribex.threshold";
+    private const string Product = Plugin.Guid;
 
     // Past this length we drop rather than parse the string.
     private const int MaxText = 1 << 20;
@@ -173,8 +173,7 @@ public sealed class ThresholdPlayerLocks : IDisposable
             {
                 string composed = LockedPlayerValues.Compose(listEntry.Value, id =>
                 {
-                    ConfigEntryBase local;
-                    return locals.TryGetValue(id, out local) ? local.GetSerializedValue() : null;
+                    return locals.TryGetValue(id, out var local) ? local.GetSerializedValue() : null;
                 });
                 if (composed != carrier.Value)
                     CyribexConfig.Amend(carrier, Product, ConfigScope.Configuration, composed);
@@ -185,7 +184,7 @@ public sealed class ThresholdPlayerLocks : IDisposable
             {
                 this.listText = listText;
                 locks = listText.Length > MaxText
-                    ? (IReadOnlyList<string>)Array.Empty<string>()
+                    ? Array.Empty<string>()
                     : ThresholdSettings.ParseLocked(listText);
                 int named = ThresholdSettings.NameList(listText).Split(
                     new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length;
@@ -200,7 +199,7 @@ public sealed class ThresholdPlayerLocks : IDisposable
             {
                 this.valuesText = valuesText;
                 values = valuesText.Length > MaxText
-                    ? (IReadOnlyDictionary<string, string>)new Dictionary<string, string>()
+                    ? new Dictionary<string, string>()
                     : LockedPlayerValues.Decode(valuesText);
             }
 

@@ -39,7 +39,7 @@ namespace ZalraRia.Threshold.Runtime.Conversion {
             // The registration is held so that Dispose can withdraw it. Preview stores its plan in
             // current, and Apply accepts only that exact object.
             registration = CyribexConversion.Register(new ConversionRegistration(
-                wayfare ? WayfareImport.RegistrationId : PortalSelectorImport.RegistrationId, "com.cyribex.threshold",
+                wayfare ? WayfareImport.RegistrationId : PortalSelectorImport.RegistrationId, Plugin.Guid,
                 wayfare ? WayfareImport.SourceGuid : PortalSelectorImport.SourceGuid, SourceName,
                 () => CanPreview && File.Exists(SourcePath), () => current = Preview(),
                 (document, choices, backup) => Apply(document, backup)));
