@@ -630,11 +630,11 @@ public static class ThresholdPickerWindow
         rect.anchoredPosition = at; rect.sizeDelta = size;
     }
 
-    /// <summary>Detach the chain point when plugin teardown disables the Map module.</summary>
+    /// <summary>Detach the window from travel when the plug-in is torn down.</summary>
     public static void Shutdown()
     {
-        // Only this module's registration may go: another mod's answer outlives
-        // the teardown of Threshold.Map and stays there to take over.
+        // Only this window's registration may go: another mod's answer outlives
+        // the teardown of this window and stays there to take over.
         if (ThresholdTravel.Host == (Func<TeleportWorld, bool>)OpenMode) ThresholdTravel.Host = null;
         if (ThresholdTravel.CanHost == (Func<bool>)CanOpenMode) ThresholdTravel.CanHost = null;
         // CloseHost is cleared unconditionally, unlike Host and CanHost which are only cleared

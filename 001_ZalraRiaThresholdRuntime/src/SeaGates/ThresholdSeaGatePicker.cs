@@ -304,9 +304,9 @@ namespace ZalraRia.Threshold.Runtime.SeaGates
             ShipControlls controls = piloting.m_shipControlls;
             // GetUser is 0 when nobody holds the helm, and then the generic helmsman word is used.
             long helmsman = controls != null ? controls.GetUser() : 0L;
-            Player at = helmsman != 0L ? Player.GetPlayer(helmsman) : null;
+            Player helmsmanPlayer = helmsman != 0L ? Player.GetPlayer(helmsman) : null;
 
-            string name = at != null ? at.GetPlayerName() : ThresholdText.Text("sg_helmsman");
+            string name = helmsmanPlayer != null ? helmsmanPlayer.GetPlayerName() : ThresholdText.Text("sg_helmsman");
             player.Message(MessageHud.MessageType.TopLeft, ThresholdText.Format("sg_crew_wait", name));
         }
         
