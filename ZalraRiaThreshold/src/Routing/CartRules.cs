@@ -65,7 +65,7 @@ namespace ZalraRia.Threshold.Routing
         /// </summary>
         public static MapPoint Settle(MapPoint spot, MapPoint traveller, float? floor)
         {
-            return floor is float level && !float.IsNaN(level) && !float.IsInfinity(level) && level <= traveller.Y + 2f && level >= traveller.Y - 4f
+            return floor is float level && !float.IsNaN(level) && !float.IsInfinity(level) && level <= traveller.Y + TameRules.MaxStepUp && level >= traveller.Y - TameRules.MaxStepDown
                 ? new MapPoint(spot.X, level + Lift, spot.Z)
                 : new MapPoint(spot.X, traveller.Y + 0.5f, spot.Z);
         }

@@ -142,11 +142,9 @@ public static class GateAccess
         if (zone == null) return false;
         if (zone.GetGlobalKey(GlobalKeys.NoPortals))
             return true;
-        // Stays 0 when the activeBosses key is absent.
-        float activeBosses = 0f;
         if (TravelRules.BossBlocked(zone.GetGlobalKey(GlobalKeys.NoBossPortals),
             RandEventSystem.instance != null && RandEventSystem.instance.GetBossEvent() != null,
-            zone.GetGlobalKey(GlobalKeys.activeBosses, out activeBosses) ? activeBosses : 0f))
+            zone.GetGlobalKey(GlobalKeys.activeBosses, out var activeBosses) ? activeBosses : 0f))
         {
             reason = TravelRules.TextKey(TravelRefusal.BossBlocked);
             return true;
